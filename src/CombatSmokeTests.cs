@@ -827,7 +827,7 @@ namespace SnowballSquad
             Check(match.Phase == MatchPhase.Finished && match.Result == "ROOK WINS", "Wave timeout did not lose");
             match.StartBattle(-1, 0);
             // Returning to a duel must clear solo mode and restore the 120-second clock.
-            Check(match.Solo == SoloMode.None && match.Remaining == 120, "Duel retained solo rules");
+            Check(match.Solo == SoloMode.Duel && match.Remaining == 120, "Duel retained solo rules");
         }
 
         private void PowerupChecks()

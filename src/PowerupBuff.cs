@@ -13,7 +13,7 @@ namespace SnowballSquad
         /// <summary>
         /// Effects are exclusive: only the most recently granted kind applies.
         /// </summary>
-        public float MoveMultiplier => Active && Kind == PowerupKind.Sprint ? 1.25f : 1;
+        public float MoveMultiplier => Active && Kind == PowerupKind.Speed ? 1.25f : 1;
         public float DamageMultiplier => Active && Kind == PowerupKind.Shield ? .65f : 1;
         public float ChargeMultiplier => Active && Kind == PowerupKind.QuickPack ? 1.3f : 1;
 

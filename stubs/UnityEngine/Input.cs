@@ -1,0 +1,53 @@
+// Plain stand-in of the engine's input: keyboard, mouse and touch state that the host or a test
+// sets; "Down" and "Up" queries are true only in the frame of the change.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
+        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
+        Mouse0 = 323, Mouse1, Mouse2
+    }
+
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), before = new HashSet<KeyCode>();
+        static readonly List<Touch> touches = new List<Touch>();
+        public static Vector3 mousePosition { get; set; }
+        public static bool touchSupported { get; set; }
+        public static bool simulateMouseWithTouches { get; set; } = true;
+        public static int touchCount => touches.Count;
+        public static Touch GetTouch(int index) => touches[index];
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !before.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && before.Contains(key);
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+
+        /// <summary>Presses or releases a key (mouse buttons are KeyCode.Mouse0 and on).</summary>
+        public static void SetKey(KeyCode key, bool down) { if (down) held.Add(key); else held.Remove(key); }
+        /// <summary>Sets the touches this frame reports; ended and cancelled ones are dropped after the frame.</summary>
+        public static void SetTouches(params Touch[] current) { touches.Clear(); touches.AddRange(current); }
+        internal static void EndFrame()
+        {
+            before.Clear(); before.UnionWith(held);
+            touches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
+            for (int i = 0; i < touches.Count; i++) if (touches[i].phase == TouchPhase.Began) touches[i] = new Touch { fingerId = touches[i].fingerId, position = touches[i].position, phase = TouchPhase.Stationary };
+        }
+        internal static void Reset() { held.Clear(); before.Clear(); touches.Clear(); mousePosition = Vector3.zero; touchSupported = false; simulateMouseWithTouches = true; }
+    }
+}
