@@ -145,7 +145,7 @@ namespace UnityEngine
         public static void Save()
         {
             Directory.CreateDirectory(Folder);
-            string temp = FilePath + ".tmp";
+            string temp = FilePath + "." + Environment.ProcessId + ".tmp";
             File.WriteAllText(temp, JsonSerializer.Serialize(Values));
             File.Move(temp, FilePath, true);
         }
