@@ -1,0 +1,126 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace SnowballSquad.Tests
+{
+    /// <summary>Issue 9: the online pages through their buttons against the server stand-in, then the rule faults.</summary>
+    public sealed class OnlinePagesTests : Online
+    {
+        [Fact]
+        public void OnlineRewardsBuyEquipAndClaimOnce()
+        {
+            StartServerWith("\"xp\":600,\"coins\":400");
+            StartOnline();
+            Press("ONLINE PVP");
+            Press("CONNECT");
+            UntilShows("Connected.");
+            Press("ONLINE REWARDS");
+            UntilShows("Level 3    /    400 coins");
+            Assert.True(Shows("1v1 rating: 1000     2v2 rating: 1000     Total XP: 600"));
+            Press("Berry frost\n150 COINS");
+            UntilShows("Level 3    /    250 coins");
+            Assert.NotNull(Find("Berry frost\nEQUIPPED"));
+            Press("Glacier\nEQUIP");
+            Until(() => Find("Glacier\nEQUIPPED") != null, "Glacier equipped");
+            Assert.False(Find("3\n750 XP").IsInteractable());
+            var tier = Find("2\nCLAIM");
+            tier.onClick.Invoke(); tier.onClick.Invoke();   // a double tap: the second claim is refused
+            UntilShows("Tier 2 is already claimed.");
+            Assert.True(Shows("Level 3    /    300 coins"));
+            Assert.NotNull(Find("2\nDONE"));
+            Press("Polar blue\n350 COINS");
+            UntilShows("Not enough coins: 350 needed.");
+            Assert.True(Shows("Level 3    /    300 coins"));
+        }
+
+        [Fact]
+        public void OnlineLockerConnectsThenBuysAndEquips()
+        {
+            StartServerWith("\"coins\":300");
+            StartOnline();
+            Press("LOCKER");
+            Press("ONLINE");
+            Press("CONNECT FOR ONLINE INVENTORY");
+            UntilShows("300 COINS / COSMETICS ONLY");
+            Press("SNOWBALLS");
+            Press("BUY 100");
+            UntilShows("200 COINS / COSMETICS ONLY");
+            Press("PACKS");
+            Press("BUY 150");
+            UntilShows("50 COINS / COSMETICS ONLY");
+            Assert.False(Find("BUY 250").IsInteractable());
+            Press("COATS");
+            Assert.False(Find("BUY 150").IsInteractable());
+        }
+
+        [Fact]
+        public void FriendsRequestsPagesInvitesAndRename()
+        {
+            StartServer();
+            StartOnline();
+            Press("FRIENDS");
+            Press("CONNECT");
+            UntilShows("YOUR FRIEND CODE   ");
+            Press("COPY CODE");
+            string code = GUIUtility.systemCopyBuffer;
+            Assert.True(Shows("YOUR FRIEND CODE   " + code) && code.Length == 6, code);
+
+            using Peer ann = new Peer(Address, "Ann"), bo = new Peer(Address, "Bo"), cy = new Peer(Address, "Cy"), di = new Peer(Address, "Di");
+            foreach (var peer in new[] { ann, bo, cy }) peer.Send("friend_add", code: code);
+            UntilShows("Cy / friend request");
+            Press("ACCEPT");                                   // the first row: Ann
+            UntilShows("Ann / ONLINE");
+            Type("FRIEND CODE", (string)di.Profile["code"]);
+            Press("ADD FRIEND");
+            Until(() => Find("NEXT").IsInteractable(), "a second page");   // Bo, Cy, Ann, Di: four rows
+            Press("NEXT");
+            Assert.True(Shows("Di / request sent") && !Shows("Bo / friend request"));
+            di.Next("social", m => m["requests"].AsArray().Count == 1);
+            Press("CANCEL");
+            Until(() => !Shows("Di / request sent"), "the request cancelled");
+            di.Next("social", m => m["requests"].AsArray().Count == 0);
+            Assert.False(Find("PREVIOUS").IsInteractable());    // three rows left: back on one page
+            Press("DECLINE");                                  // Bo
+            Until(() => !Shows("Bo / friend request"), "Bo declined");
+
+            Type("DISPLAY NAME", "Frosty");
+            Press("SAVE NAME");
+            ann.Next("social", m => m["friends"].AsArray().Any(f => (string)f["name"] == "Frosty"));
+            Press("HOST 2V2");
+            UntilShows("of 4 players");
+            Press("INVITE");
+            ann.Next("social", m => m["invites"].AsArray().Count == 1);
+            ann.Send("accept_invite", target: Client.AccountId);
+            UntilShows("2 of 4 players");
+
+            Press("ACCEPT");                                   // Cy
+            UntilShows("Cy / ONLINE");
+            cy.Send("create", size: 2);
+            string room = (string)cy.Next("room")["code"];
+            cy.Send("friend_invite", target: Client.AccountId);
+            UntilShows("Cy invited you to team up");
+            Press("JOIN TEAM");
+            UntilShows("Room " + room + "  /  2 of 4 players");
+            cy.Next("room", m => (int)m["count"] == 2);
+            Press("REMOVE");                                   // Ann
+            Until(() => !Shows("Ann / ONLINE"), "Ann removed");
+            ann.Next("social", m => m["friends"].AsArray().Count == 0);
+        }
+
+        [Fact]
+        public void RankedPageShowsPlacementsAndTier()
+        {
+            StartServerWith("\"r1\":1250,\"games1\":6,\"wins1\":4,\"delta1\":12,\"r2\":1040,\"games2\":2");
+            StartOnline();
+            Press("RANKED");
+            Press("CONNECT TO RANKED");
+            UntilShows("GOLD");
+            Assert.True(Shows("1250 RATING"));
+            Assert.True(Shows("50 POINTS TO PLATINUM"));
+            Assert.True(Shows("4 WINS / 6 MATCHES   LAST +12"));
+            Assert.True(Shows("PLACEMENTS"));
+            Assert.True(Shows("2 / 5 MATCHES"));
+        }
+    }
+}
