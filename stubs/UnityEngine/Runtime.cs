@@ -222,7 +222,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
         static readonly Dictionary<string, Font> builtin = new Dictionary<string, Font>();
         /// <summary>Loaders by file extension, tried in turn for files under Resources/ beside the program.</summary>
-        internal static readonly Dictionary<string, Func<string, Type, Object>> Loaders = new Dictionary<string, Func<string, Type, Object>>();
+        internal static readonly Dictionary<string, Func<string, Type, Object>> Loaders = Assets.Loaders();
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object Load(string path, Type type)
         {
