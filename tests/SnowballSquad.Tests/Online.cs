@@ -104,12 +104,13 @@ namespace SnowballSquad.Tests
         public void Send(string type, string target = "", string code = "", int size = 1) =>
             Send(new JsonObject { ["type"] = type, ["target"] = target, ["code"] = code, ["size"] = size });
 
-        /// <summary>The next message of this type that matches (skipping others).</summary>
+        /// <summary>The next message of this type that matches (skipping others); the game's frames go on meanwhile.</summary>
         public JsonObject Next(string type, Func<JsonObject, bool> match = null, double seconds = 8)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (inbox.TryTake(out var m, Math.Max(0, (int)(deadline - DateTime.UtcNow).TotalMilliseconds)))
+            var clock = Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < seconds)
             {
+                if (!inbox.TryTake(out var m, 3)) { Engine.Frame(1f / 60); continue; }
                 if ((string)m["type"] == type && (match == null || match(m))) return m;
             }
             throw new TimeoutException("No " + type + " message");

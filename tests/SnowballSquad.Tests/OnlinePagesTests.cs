@@ -24,14 +24,83 @@ namespace SnowballSquad.Tests
             Press("Glacier\nEQUIP");
             Until(() => Find("Glacier\nEQUIPPED") != null, "Glacier equipped");
             Assert.False(Find("3\n750 XP").IsInteractable());
+            Press("2\nCLAIM");
+            UntilShows("Level 3    /    300 coins");
+            Assert.NotNull(Find("2\nDONE"));
+        }
+
+        [Fact]
+        public void OnlineRewardsRefuseSecondClaimAndPurchaseWithoutCoins()
+        {
+            StartServerWith("\"xp\":600,\"coins\":100");
+            StartOnline();
+            Press("ONLINE PVP");
+            Press("CONNECT");
+            UntilShows("Connected.");
+            Press("ONLINE REWARDS");
+            UntilShows("Level 3    /    100 coins");
             var tier = Find("2\nCLAIM");
             tier.onClick.Invoke(); tier.onClick.Invoke();   // a double tap: the second claim is refused
             UntilShows("Tier 2 is already claimed.");
-            Assert.True(Shows("Level 3    /    300 coins"));
-            Assert.NotNull(Find("2\nDONE"));
-            Press("Polar blue\n350 COINS");
-            UntilShows("Not enough coins: 350 needed.");
-            Assert.True(Shows("Level 3    /    300 coins"));
+            Assert.True(Shows("Level 3    /    150 coins"));
+            Press("Golden hour\n250 COINS");
+            UntilShows("Not enough coins: 250 needed.");
+            Assert.True(Shows("Level 3    /    150 coins") && Find("Golden hour\n250 COINS") != null);
+        }
+
+        [Fact]
+        public void RoomsByCodeStartMatchesWithTheChosenCharacter()
+        {
+            StartServer();
+            StartOnline();
+            Press("ONLINE PVP");
+            Press("CONNECT");
+            UntilShows("Connected.");
+            using var host = new Peer(Address, "Host");
+            host.Send("create", size: 1);
+            string code = (string)host.Next("room")["code"];
+            Type("ROOM CODE", code.ToLowerInvariant());
+            Press("JOIN ROOM");
+            Until(() => Match.Online, "the 1v1 room match");
+            Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false);
+            Assert.True(Match.InMenu && !Match.Online);
+            host.Next("state", m => (bool)m["done"]);           // leaving forfeits
+
+            Press("ONLINE PVP");
+            Press("MOSS");
+            Press("HOST 2V2");
+            UntilShows("  /  1 of 4 players");
+            code = Client.RoomCode;
+            Assert.True(Shows("Room " + code + "  /  1 of 4 players"));
+            using Peer a = new Peer(Address, "A"), b = new Peer(Address, "B"), c = new Peer(Address, "C");
+            foreach (var peer in new[] { a, b, c }) peer.Send("join", code: code);
+            Until(() => Match.Online, "the 2v2 room match");
+            var players = c.Next("state")["players"].AsArray();
+            var me = players.First(p => (string)p["id"] == Client.AccountId);
+            Assert.Equal(1, (int)me["character"]);
+            var mate = players.First(p => (string)p["id"] != Client.AccountId && (int)p["team"] == (int)me["team"]);
+            Assert.Equal(c.Id, (string)mate["id"]);
+            Assert.Same(Match.Allies[0], Match.Player);
+            Assert.Equal((float)mate["z"], Match.Allies[1].transform.position.z, 1);
+            Assert.Equal(2, Match.Enemies.Count(e => e.gameObject.activeSelf));
+            Frames(1);                                           // the HUD shows the online match from the next frame
+            Press("LEAVE");
+            Assert.True(Match.InMenu);
+        }
+
+        [Fact]
+        public void JoiningUnknownRoomIsRefused()
+        {
+            StartServer();
+            StartOnline();
+            Press("ONLINE PVP");
+            Press("CONNECT");
+            UntilShows("Connected.");
+            Type("ROOM CODE", "ZZZZZ");
+            Press("JOIN ROOM");
+            UntilShows("No room with code ZZZZZ.");
+            Assert.False(Match.Online);
+            Assert.Equal("", Client.RoomCode);
         }
 
         [Fact]
@@ -46,6 +115,9 @@ namespace SnowballSquad.Tests
             Press("SNOWBALLS");
             Press("BUY 100");
             UntilShows("200 COINS / COSMETICS ONLY");
+            Assert.Equal(1, Client.Profile.ball);
+            Press("EQUIP");                                    // back to the classic ball
+            Until(() => Client.Profile.ball == 0, "the classic ball equipped");
             Press("PACKS");
             Press("BUY 150");
             UntilShows("50 COINS / COSMETICS ONLY");
@@ -109,7 +181,7 @@ namespace SnowballSquad.Tests
         }
 
         [Fact]
-        public void RankedPageShowsPlacementsAndTier()
+        public void RankedPageShowsPlacementsTierAndRatingAfterMatch()
         {
             StartServerWith("\"r1\":1250,\"games1\":6,\"wins1\":4,\"delta1\":12,\"r2\":1040,\"games2\":2");
             StartOnline();
@@ -121,6 +193,19 @@ namespace SnowballSquad.Tests
             Assert.True(Shows("4 WINS / 6 MATCHES   LAST +12"));
             Assert.True(Shows("PLACEMENTS"));
             Assert.True(Shows("2 / 5 MATCHES"));
+
+            using var rival = new Peer(Address);                  // rated 1000: a win from 1250 is worth 6
+            rival.Send("queue", size: 1);
+            Press("FIND 1V1 MATCH");
+            Until(() => Match.Online, "the ranked match");
+            rival.Send("leave");
+            Until(() => Match.Phase == MatchPhase.Finished, "the result", 6);
+            Assert.Equal("YOU WIN!", Match.Result);
+            Frames(1);
+            Press("MAIN MENU");
+            Press("RANKED");
+            UntilShows("1256 RATING");
+            Assert.True(Shows("5 WINS / 7 MATCHES   LAST +6"));
         }
     }
 }

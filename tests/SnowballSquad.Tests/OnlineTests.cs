@@ -1,5 +1,11 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using UnityEngine;
 using Xunit;
 
 namespace SnowballSquad.Tests
@@ -8,6 +14,31 @@ namespace SnowballSquad.Tests
     public sealed class OnlineTests : Online
     {
         static int FreePort() { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return port; }
+
+        [Fact]
+        public void PvpSmokePairPassesAgainstServer()
+        {
+            StartServer();
+            Directory.CreateDirectory(Path.Combine(Folder, "Artifacts"));
+            var hosts = new[] { "1a", "1b" }.Select(name =>
+            {
+                var info = new ProcessStartInfo("dotnet") { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true };
+                foreach (var arg in new[] { Program("Player"), "--pvp-smoke=" + name, "--pvp-server=" + Address }) info.ArgumentList.Add(arg);
+                info.Environment["SNOWBALL_PREFS_DIR"] = Path.Combine(Folder, "prefs-" + name);
+                var host = Process.Start(info);
+                var output = host.StandardOutput; Task.Run(() => output.ReadToEnd());
+                return host;
+            }).ToList();
+            foreach (var host in hosts)
+            {
+                bool exited = host.WaitForExit(60000);
+                if (!exited) host.Kill(true);
+                Assert.True(exited, "a smoke host did not finish");
+                Assert.Equal(0, host.ExitCode);
+            }
+            foreach (var name in new[] { "1a", "1b" })
+                Assert.StartsWith("PASS " + name, File.ReadAllText(Path.Combine(Folder, "Artifacts", "pvp-" + name + ".txt")));
+        }
 
         [Fact]
         public void ConnectStoresAccountAndNextConnectResumesIt()
@@ -31,6 +62,47 @@ namespace SnowballSquad.Tests
             Press("CONNECT");
             UntilShows("Connected. Ranked 1v1:");
             Assert.Equal(id, Client.AccountId);
+        }
+
+        [Fact]
+        public void RankedMatchFollowsServerUntilConnectionIsLost()
+        {
+            StartServer();
+            StartOnline();
+            using var rival = new Peer(Address);
+            rival.Send("queue", size: 1);
+            Press("RANKED");
+            Press("CONNECT TO RANKED");
+            UntilShows("FIND 1V1 MATCH");
+            Press("FIND 1V1 MATCH");
+            Until(() => Match.Online, "the match");
+            Assert.Same(Match.Allies[0], Match.Player);
+            Assert.Equal(MatchPhase.Countdown, Match.Phase);
+            var enemy = Match.Enemies[0];
+            Until(() => Match.Phase == MatchPhase.Fighting, "the fight", 5);
+            Assert.Equal(8, Mathf.Abs(Match.Player.transform.position.x), 1);   // placed where the server puts them
+            Assert.Equal(-Match.Player.transform.position.x, enemy.transform.position.x, 1);
+
+            // The local player walks up to the rival, charges and throws; the rival raises a wall.
+            Match.InputController.Automation = true;
+            float side = Mathf.Sign(enemy.transform.position.x - Match.Player.transform.position.x);
+            Match.Player.Command = new CombatCommand { move = new Vector2(side, 0), aim = new Vector3(side, 0, 0) };
+            Until(() => Mathf.Abs(enemy.transform.position.x - Match.Player.transform.position.x) < 6, "the player closing in");
+            Match.Player.Command = new CombatCommand { aim = new Vector3(side, 0, 0), charge = true };
+            Frames(10);
+            Match.Player.Command = new CombatCommand { aim = new Vector3(side, 0, 0), release = true };
+            Frames(1);
+            Match.Player.Command = new CombatCommand { aim = new Vector3(side, 0, 0) };
+            Until(() => enemy.Health.Current < 100, "the rival hit");
+            Assert.Equal(100, Match.Player.Health.Current);
+            Assert.True(Match.Remaining < 120);
+            rival.Send(new JsonObject { ["type"] = "input", ["ax"] = -side, ["ability"] = true });
+            Until(() => Object.FindObjectsByType<Transform>().Any(t => t.name == "Online snow wall"), "the rival's wall");
+
+            StopServer();
+            Until(() => Match.InMenu && !Match.Online, "the menu");
+            Press("ONLINE PVP");
+            Assert.True(Shows("Connection lost. Reconnect from Online."));
         }
     }
 }
