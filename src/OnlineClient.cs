@@ -167,7 +167,7 @@ namespace SnowballSquad
                     }while(!result.EndOfMessage);
                     incoming.Enqueue(Encoding.UTF8.GetString(bytes,0,used));
                 }
-            }catch(System.OperationCanceledException){}catch(System.Exception){incoming.Enqueue("{\"type\":\"disconnected\"}");}
+            }catch(System.OperationCanceledException){}catch(System.Exception){if(!token.IsCancellationRequested)incoming.Enqueue("{\"type\":\"disconnected\"}");}
         }
         /// <summary>
         /// The semaphore keeps sends one at a time, since overlapping frames on one socket are not
@@ -177,7 +177,7 @@ namespace SnowballSquad
         private async Task Send(OnlineRequest request)
         {
             var bytes=Encoding.UTF8.GetBytes(JsonUtility.ToJson(request));var ws=socket;var token=cancellation!=null?cancellation.Token:CancellationToken.None;
-            await sendLock.WaitAsync();try{if(ws!=null&&ws.State==WebSocketState.Open)await ws.SendAsync(new System.ArraySegment<byte>(bytes),WebSocketMessageType.Text,true,token);}catch(System.Exception){incoming.Enqueue("{\"type\":\"disconnected\"}");}finally{sendLock.Release();}
+            await sendLock.WaitAsync();try{if(ws!=null&&ws.State==WebSocketState.Open)await ws.SendAsync(new System.ArraySegment<byte>(bytes),WebSocketMessageType.Text,true,token);}catch(System.Exception){if(!token.IsCancellationRequested)incoming.Enqueue("{\"type\":\"disconnected\"}");}finally{sendLock.Release();}
         }
         /// <summary>
         /// Any state snapshot that arrives while awaitingMatch is set starts the match. Clearing

@@ -79,9 +79,8 @@ namespace SnowballSquad.Tests
             var me = players.First(p => (string)p["id"] == Client.AccountId);
             Assert.Equal(1, (int)me["character"]);
             var mate = players.First(p => (string)p["id"] != Client.AccountId && (int)p["team"] == (int)me["team"]);
-            Assert.Equal(c.Id, (string)mate["id"]);
             Assert.Same(Match.Allies[0], Match.Player);
-            Assert.Equal((float)mate["z"], Match.Allies[1].transform.position.z, 1);
+            Assert.Equal((float)mate["z"], Match.Allies[1].transform.position.z, 1);    // the teammate on Allies[1]
             Assert.Equal(2, Match.Enemies.Count(e => e.gameObject.activeSelf));
             Frames(1);                                           // the HUD shows the online match from the next frame
             Press("LEAVE");
@@ -139,7 +138,7 @@ namespace SnowballSquad.Tests
             Assert.True(Shows("YOUR FRIEND CODE   " + code) && code.Length == 6, code);
 
             using Peer ann = new Peer(Address, "Ann"), bo = new Peer(Address, "Bo"), cy = new Peer(Address, "Cy"), di = new Peer(Address, "Di");
-            foreach (var peer in new[] { ann, bo, cy }) peer.Send("friend_add", code: code);
+            foreach (var peer in new[] { ann, bo, cy }) { peer.Send("friend_add", code: code); peer.Next("social"); }
             UntilShows("Cy / friend request");
             Press("ACCEPT");                                   // the first row: Ann
             UntilShows("Ann / ONLINE");

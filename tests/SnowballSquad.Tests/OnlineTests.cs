@@ -102,7 +102,8 @@ namespace SnowballSquad.Tests
             StopServer();
             Until(() => Match.InMenu && !Match.Online, "the menu");
             Press("ONLINE PVP");
-            Assert.True(Shows("Connection lost. Reconnect from Online."));
+            Frames(10);                                          // a closed socket reports no second loss
+            Assert.True(Shows("Connection lost. Reconnect from Online."), string.Join(" | ", Labels()));
         }
     }
 }
