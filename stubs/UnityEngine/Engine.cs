@@ -46,6 +46,7 @@ namespace UnityEngine
                 double wait = next - clock.Elapsed.TotalSeconds;
                 if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait)); else if (wait < -0.25) next = clock.Elapsed.TotalSeconds;
             }
+            PlayerPrefs.Save(); // as the player saves PlayerPrefs on quit
             return Application.exitCode;
         }
 
