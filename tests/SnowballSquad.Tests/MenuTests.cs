@@ -15,6 +15,7 @@ namespace SnowballSquad.Tests
         static Button[] All(string label) => Object.FindObjectsByType<Button>().Where(b => b.GetComponentInChildren<Text>()?.text == label).ToArray();
         /// <summary>Clicks the n-th button with this label (settings repeat "-" and "+").</summary>
         static void PressAt(string label, int n) { var b = All(label)[n]; if (b.IsInteractable()) b.onClick.Invoke(); Frames(1); }
+        static string[] Portraits() => Object.FindObjectsByType<RawImage>().Where(r => r.name == "Character artwork").Select(r => r.texture?.name).ToArray();
         static bool Enabled(string label) => Find(label).IsInteractable();
 
         [Fact]
@@ -127,6 +128,9 @@ namespace SnowballSquad.Tests
             Press("TIER 6\nCLAIM\n50C + TRAIL PACK");
             Assert.Equal(200, PlayerEconomy.Coins);
             Assert.False(Enabled("TIER 7\n1750 XP\n50 COINS"));
+            Press("PREVIEW SEASON ART");
+            Assert.True(Shows("WINTER ONE / CONCEPT ART"));
+            Press("FREE PASS");
 
             Start();
             Press("WINTER PASS");
@@ -176,9 +180,11 @@ namespace SnowballSquad.Tests
             Assert.Contains("REAR VIEW", Labels());
             Press("MOSS");
             Assert.Equal(1, Wearables.Character);
+            Assert.Equal(new[] { "Squad portrait 1" }, Portraits());
             Press("STORY SQUAD");
             Assert.True(Shows("YOUR SQUAD") && Shows("Three mittens. One team."));
             Assert.True(new[] { "PIP", "MOSS", "FERN" }.All(n => Labels().Contains(n)));
+            Assert.Equal(new[] { "Squad portrait 0", "Squad portrait 1", "Squad portrait 2" }, Portraits());
 
             Start();
             Assert.Equal(1, Wearables.Character);
@@ -195,17 +201,17 @@ namespace SnowballSquad.Tests
             Start();
             Press("SETTINGS");
             Assert.Equal(new[] { "35%", "80%", "100%", "100%" }, Labels().Where(l => l.EndsWith("%")));
+            Press("LOW");
+            Assert.Equal((30, 0, ShadowQuality.Disable), (Application.targetFrameRate, QualitySettings.antiAliasing, QualitySettings.shadows));
+            Assert.Contains("30 fps target / no dynamic shadows", Labels());
+            Press("HAPTICS: ON");
+            Assert.False(Match.Feedback.HapticsEnabled);
             PressAt("+", 0); // music
             PressAt("-", 1); // effects
             PressAt("+", 2); PressAt("+", 2); // aim up to its limit
             Assert.False(All("+")[2].IsInteractable());
             PressAt("-", 3); PressAt("-", 3); // movement down to its limit
             Assert.False(All("-")[3].IsInteractable());
-            Press("LOW");
-            Assert.Equal((30, 0, ShadowQuality.Disable), (Application.targetFrameRate, QualitySettings.antiAliasing, QualitySettings.shadows));
-            Assert.Contains("30 fps target / no dynamic shadows", Labels());
-            Press("HAPTICS: ON");
-            Assert.False(Match.Feedback.HapticsEnabled);
 
             Start();
             Assert.Equal((30, false), (Application.targetFrameRate, Match.Feedback.HapticsEnabled));
