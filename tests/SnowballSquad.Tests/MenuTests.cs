@@ -111,6 +111,12 @@ namespace SnowballSquad.Tests
             Press("SNOWBALLS");
             Assert.Equal(1, ThrowCosmetics.Equipped(false));
             Assert.Equal(1, ThrowCosmetics.Equipped(true));
+            Press("< HOME");
+            Press("SOLO PLAY");
+            Press("DUEL  >");
+            var coat = new MaterialPropertyBlock();
+            Match.Player.GetComponentInChildren<SkinnedMeshRenderer>().GetPropertyBlock(coat);
+            Assert.Equal(PlayerEconomy.Colors[1], coat.GetColor("_CoatTint"));
         }
 
         [Fact]
@@ -274,10 +280,11 @@ namespace SnowballSquad.Tests
         [Fact]
         public void SettingsStoredPastTheirLimitsReadClamped()
         {
-            PlayerPrefs.SetFloat(Settings + "music", 3f); PlayerPrefs.SetFloat(Settings + "aim", -4f); Seed(Settings + "graphics", 7);
+            PlayerPrefs.SetFloat(Settings + "music", 3f); PlayerPrefs.SetFloat(Settings + "aim", -4f); Seed(Settings + "graphics", -3);
             Start();
-            Assert.Equal((60, 4), (Application.targetFrameRate, QualitySettings.antiAliasing));
+            Assert.Equal((30, 0), (Application.targetFrameRate, QualitySettings.antiAliasing));
             Press("SETTINGS");
+            Assert.Contains("30 fps target / no dynamic shadows", Labels());
             Assert.Equal(new[] { "100%", "80%", "50%", "100%" }, Labels().Where(l => l.EndsWith("%")));
             Assert.False(All("+")[0].IsInteractable() || All("-")[2].IsInteractable());
             PressAt("-", 0);
