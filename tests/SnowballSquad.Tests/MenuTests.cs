@@ -162,8 +162,7 @@ namespace SnowballSquad.Tests
             Start();
             Press("LOCKER");
             Assert.True(Shows("700 COINS / COSMETICS ONLY"));
-            Assert.Equal(new[] { "Original coat", "EQUIPPED", "150 EARNED COINS", "250 EARNED COINS", "350 EARNED COINS" },
-                new[] { "Original coat", "EQUIPPED", "150 EARNED COINS", "250 EARNED COINS", "350 EARNED COINS" }.Where(Shows));
+            Assert.All(new[] { "Original coat", "Berry frost", "EQUIPPED", "150 EARNED COINS", "BUY 150", "250 EARNED COINS", "350 EARNED COINS" }, l => Assert.Contains(l, Labels()));
             Press("BUY 250"); // Golden hour
             Assert.Equal(2, PlayerEconomy.Equipped);
             Assert.True(Enabled("BUY 150") && Enabled("BUY 350") && Enabled("EQUIP"));
