@@ -17,7 +17,7 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public float aspect => targetTexture ? targetTexture.width / (float)targetTexture.height : Screen.width / (float)Screen.height;
         public static Camera main => Object.FindObjectsByType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public void Render() { }
+        public void Render() => RenderTexture.Render(this);
         public Ray ScreenPointToRay(Vector3 position) => new Ray(transform.position, transform.forward);
         public Vector3 WorldToScreenPoint(Vector3 position) => Vector3.zero;
     }
