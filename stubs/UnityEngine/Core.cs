@@ -250,6 +250,7 @@ namespace UnityEngine
             }
             return current;
         }
+        /// <summary>This object and its descendants, skipping inactive ones (by activeSelf; ancestors are not read).</summary>
         internal IEnumerable<Transform> Walk(bool includeInactive)
         {
             if (!includeInactive && !gameObject.activeSelf) yield break;
@@ -258,13 +259,11 @@ namespace UnityEngine
         }
         public new T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            if (!includeInactive && !gameObject.activeInHierarchy) return default;
             foreach (var t in Walk(includeInactive)) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
             return default;
         }
         public new T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            if (!includeInactive && !gameObject.activeInHierarchy) return new T[0];
             return Walk(includeInactive).SelectMany(t => t.gameObject.components.OfType<T>().Where(c => (c as Object))).ToArray();
         }
         internal void CopyLocal(Transform from) { localPos = from.localPos; localRot = from.localRot; localScl = from.localScl; Changed(); }
