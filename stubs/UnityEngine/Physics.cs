@@ -125,8 +125,7 @@ namespace UnityEngine
         static readonly List<Collider> near = new List<Collider>();
         static readonly List<RaycastHit> found = new List<RaycastHit>();
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
-        public static bool queriesHitTriggers { get; set; } = true;
-        internal static void Reset() { gravity = new Vector3(0, -9.81f, 0); queriesHitTriggers = true; all.Clear(); }
+        internal static void Reset() { gravity = new Vector3(0, -9.81f, 0); all.Clear(); }
         /// <summary>Queries read transforms live, so there is nothing to push.</summary>
         public static void SyncTransforms() { }
 
@@ -172,7 +171,8 @@ namespace UnityEngine
         static List<Collider> Near(Vector3 lo, Vector3 hi, int mask, QueryTriggerInteraction query, Collider skip)
         {
             near.Clear();
-            bool triggers = query == QueryTriggerInteraction.Collide || query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            // UseGlobal follows the project setting, which by default hits triggers.
+            bool triggers = query != QueryTriggerInteraction.Ignore;
             foreach (var c in all)
             {
                 if (!c.enabled || ReferenceEquals(c, skip) || c.isTrigger && !triggers || (mask & 1 << c.gameObject.layer) == 0) continue;
