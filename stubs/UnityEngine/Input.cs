@@ -1,5 +1,5 @@
-// Plain stand-in of the engine's input: keyboard, mouse and touch state that the host or a test
-// sets; "Down" and "Up" queries are true only in the frame of the change.
+// Stand-in of the engine's input: keyboard, mouse and touch state that the host or a test sets;
+// "Down" and "Up" queries are true only in the frame after the change.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -24,7 +24,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), before = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), downs = new HashSet<KeyCode>(), ups = new HashSet<KeyCode>();
         static readonly List<Touch> touches = new List<Touch>();
         public static Vector3 mousePosition { get; set; }
         public static bool touchSupported { get; set; }
@@ -32,22 +32,22 @@ namespace UnityEngine
         public static int touchCount => touches.Count;
         public static Touch GetTouch(int index) => touches[index];
         public static bool GetKey(KeyCode key) => held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !before.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && before.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => downs.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => ups.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
-        /// <summary>Presses or releases a key (mouse buttons are KeyCode.Mouse0 and on).</summary>
-        public static void SetKey(KeyCode key, bool down) { if (down) held.Add(key); else held.Remove(key); }
-        /// <summary>Sets the touches this frame reports; ended and cancelled ones are dropped after the frame.</summary>
+        /// <summary>Presses or releases a key (mouse buttons are KeyCode.Mouse0 and on) for the next frame; a press and release before it report both.</summary>
+        public static void SetKey(KeyCode key, bool down) { if (down ? held.Add(key) : held.Remove(key)) (down ? downs : ups).Add(key); }
+        /// <summary>Sets the touches the next frame reports; after it, ended and cancelled ones are dropped and the rest stay still.</summary>
         public static void SetTouches(params Touch[] current) { touches.Clear(); touches.AddRange(current); }
         internal static void EndFrame()
         {
-            before.Clear(); before.UnionWith(held);
+            downs.Clear(); ups.Clear();
             touches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
-            for (int i = 0; i < touches.Count; i++) if (touches[i].phase == TouchPhase.Began) touches[i] = new Touch { fingerId = touches[i].fingerId, position = touches[i].position, phase = TouchPhase.Stationary };
+            for (int i = 0; i < touches.Count; i++) { var t = touches[i]; t.phase = TouchPhase.Stationary; touches[i] = t; }
         }
-        internal static void Reset() { held.Clear(); before.Clear(); touches.Clear(); mousePosition = Vector3.zero; touchSupported = false; simulateMouseWithTouches = true; }
+        internal static void Reset() { held.Clear(); downs.Clear(); ups.Clear(); touches.Clear(); mousePosition = Vector3.zero; touchSupported = false; simulateMouseWithTouches = true; }
     }
 }

@@ -1,6 +1,7 @@
-// Plain stand-in of the engine's UI object model: canvases, rect transforms, graphics, text,
-// buttons and input fields. Nothing is drawn and nothing dispatches clicks: a host or a test
-// presses a button by invoking its onClick, which is what a click does.
+// Stand-in of the engine's UI object model: canvases, rect transforms, graphics, text, buttons and
+// input fields. Rect layout under the scaled screen is real (anchors, pivot, size, screen points).
+// Nothing is drawn and nothing dispatches clicks: a host or a test presses a button by invoking
+// its onClick, which is what a click does.
 using System;
 using System.Collections.Generic;
 
@@ -41,47 +42,121 @@ namespace UnityEngine
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
 
+    /// <summary>
+    /// A transform laid out in its parent's rect: the pivot sits at anchoredPosition from the
+    /// anchor point (between anchorMin and anchorMax, by pivot), and the size is the anchors'
+    /// span plus sizeDelta. localPosition follows as the engine lays it out, and moving the
+    /// transform (position, localPosition, SetParent keeping world position) moves
+    /// anchoredPosition with it. A root screen-space canvas covers the screen at its scale factor.
+    /// </summary>
     public sealed class RectTransform : Transform
     {
-        Vector2 min = new Vector2(.5f, .5f), max = new Vector2(.5f, .5f), pivotPoint = new Vector2(.5f, .5f), anchored, size = new Vector2(100, 100);
-        public Vector2 anchorMin { get => min; set => min = value; }
-        public Vector2 anchorMax { get => max; set => max = value; }
-        public Vector2 pivot { get => pivotPoint; set => pivotPoint = value; }
-        public Vector2 anchoredPosition { get => anchored; set => anchored = value; }
-        public Vector2 sizeDelta { get => size; set => size = value; }
+        Vector2 min = new Vector2(.5f, .5f), max = new Vector2(.5f, .5f), pivotPoint = new Vector2(.5f, .5f), anchored, size = new Vector2(100, 100), placed;
+        bool driving;
+        public Vector2 anchorMin { get => min; set => Layout(ref min, value); }
+        public Vector2 anchorMax { get => max; set => Layout(ref max, value); }
+        public Vector2 pivot { get => pivotPoint; set => Layout(ref pivotPoint, value); }
+        public Vector2 sizeDelta { get => size; set => Layout(ref size, value); }
+        public Vector2 anchoredPosition { get { Sync(); return anchored; } set { Sync(); anchored = value; Place(); } }
         public Vector2 offsetMin
         {
-            get => anchored - Vector2.Scale(size, pivotPoint);
-            set { var d = value - offsetMin; size -= d; anchored += Vector2.Scale(d, Vector2.one - pivotPoint); }
+            get => anchoredPosition - Vector2.Scale(size, pivotPoint);
+            set { var d = value - offsetMin; sizeDelta = size - d; anchoredPosition = anchored + Vector2.Scale(d, Vector2.one - pivotPoint); }
         }
         public Vector2 offsetMax
         {
-            get => anchored + Vector2.Scale(size, Vector2.one - pivotPoint);
-            set { var d = value - offsetMax; size += d; anchored += Vector2.Scale(d, pivotPoint); }
+            get => anchoredPosition + Vector2.Scale(size, Vector2.one - pivotPoint);
+            set { var d = value - offsetMax; sizeDelta = size + d; anchoredPosition = anchored + Vector2.Scale(d, pivotPoint); }
         }
         public Rect rect
         {
             get
             {
-                var p = parent is RectTransform r ? r.rect.size : new Vector2(Screen.width, Screen.height);
+                var p = parentTransform is RectTransform r ? r.rect.size : Drive();
                 var s = new Vector2(p.x * (max.x - min.x), p.y * (max.y - min.y)) + size;
                 return new Rect(-pivotPoint.x * s.x, -pivotPoint.y * s.y, s.x, s.y);
             }
         }
-        internal void CopyRect(RectTransform from) { min = from.min; max = from.max; pivotPoint = from.pivotPoint; anchored = from.anchored; size = from.size; }
+        // The anchor point in the parent's local space (zero under a plain transform).
+        Vector2 AnchorPoint()
+        {
+            if (!(parentTransform is RectTransform r)) return Vector2.zero;
+            Rect p = r.rect;
+            return p.min + Vector2.Scale(min + Vector2.Scale(max - min, pivotPoint), p.size);
+        }
+        /// <summary>Brings the layout up to date: takes a move made through the transform, else re-places under the parent.</summary>
+        internal void Sync()
+        {
+            if (parentTransform is RectTransform r) r.Sync(); else Drive();
+            Vector3 at = localPosition;
+            if (at.x != placed.x || at.y != placed.y) { anchored = new Vector2(at.x, at.y) - AnchorPoint(); placed = new Vector2(at.x, at.y); }
+            else Place();
+        }
+        void Place()
+        {
+            Vector2 want = AnchorPoint() + anchored; Vector3 at = localPosition;
+            if (want.x != at.x || want.y != at.y) localPosition = new Vector3(want.x, want.y, at.z);
+            placed = want;
+        }
+        // Changes a layout value, keeping anchoredPosition here and below.
+        void Layout(ref Vector2 field, Vector2 value)
+        {
+            if (field.x == value.x && field.y == value.y) return;
+            var below = Subtree();
+            foreach (var r in below) r.Sync();
+            field = value;
+            foreach (var r in below) r.Place();
+        }
+        List<RectTransform> Subtree()
+        {
+            var all = new List<RectTransform> { this };
+            for (int i = 0; i < all.Count; i++) foreach (var c in all[i].children) if (c is RectTransform r) all.Add(r);
+            return all;
+        }
+        // A root screen-space canvas covers the screen, scaled by its factor; returns the parent size a root sees.
+        Vector2 Drive()
+        {
+            var canvas = gameObject.GetComponent<Canvas>();
+            if (driving || !canvas || canvas.renderMode == RenderMode.WorldSpace) return Vector2.zero;
+            float k = canvas.scaleFactor;
+            Vector2 screen = new Vector2(Screen.width, Screen.height), want = screen / k;
+            if (size == want && min == Vector2.zero && max == Vector2.zero && localScale.x == k) return Vector2.zero;
+            driving = true;
+            var below = Subtree();
+            foreach (var r in below) r.Sync();
+            min = max = Vector2.zero; pivotPoint = new Vector2(.5f, .5f); size = want;
+            localScale = new Vector3(k, k, k); position = screen * .5f;
+            anchored = placed = localPosition;
+            foreach (var r in below) if (r != this) r.Place();
+            driving = false;
+            return Vector2.zero;
+        }
+        internal void CopyRect(RectTransform from) { min = from.min; max = from.max; pivotPoint = from.pivotPoint; anchored = from.anchored; size = from.size; placed = from.placed; }
     }
 
     public static class RectTransformUtility
     {
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera camera = null) => false;
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera camera, out Vector2 localPoint) { localPoint = Vector2.zero; return false; }
+        /// <summary>Where a screen point falls on the rect's plane, in the rect's local space; the camera is null for an overlay canvas.</summary>
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera camera, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            rect.Sync();
+            Ray ray = camera ? camera.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -1e4f), Vector3.forward);
+            if (!new Plane(rect.rotation * Vector3.back, rect.position).Raycast(ray, out float enter)) return false;
+            localPoint = rect.InverseTransformPoint(ray.GetPoint(enter));
+            return true;
+        }
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera camera = null) =>
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, camera, out Vector2 local) && rect.rect.Contains(local);
     }
 
     public sealed class Canvas : Behaviour
     {
+        float factor = 1;
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public float scaleFactor { get; set; } = 1;
+        /// <summary>The UI scale: the CanvasScaler's when there is one.</summary>
+        public float scaleFactor { get { var s = GetComponent<UI.CanvasScaler>(); return s && s.enabled ? s.Factor() : factor; } set => factor = value; }
     }
 }
 
@@ -96,6 +171,9 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
         public float matchWidthOrHeight { get; set; }
+        // ScaleWithScreenSize: the width and height ratios to the reference, blended in log space by the match.
+        internal float Factor() => uiScaleMode != ScaleMode.ScaleWithScreenSize ? 1 :
+            Mathf.Pow(2, Mathf.Lerp(Mathf.Log(Screen.width / referenceResolution.x, 2), Mathf.Log(Screen.height / referenceResolution.y, 2), matchWidthOrHeight));
     }
     public class GraphicRaycaster : UIBehaviour { }
 
