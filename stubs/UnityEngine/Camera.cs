@@ -18,7 +18,7 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public float aspect => targetTexture ? targetTexture.width / (float)targetTexture.height : Screen.width / (float)Screen.height;
         public static Camera main => Object.FindObjectsByType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public void Render() { }
+        public void Render() => RenderTexture.Render(this);
         int pixelWidth => targetTexture ? targetTexture.width : Screen.width;
         int pixelHeight => targetTexture ? targetTexture.height : Screen.height;
         // Half the view height at one unit in front (perspective) or in all (orthographic).
