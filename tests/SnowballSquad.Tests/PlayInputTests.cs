@@ -58,6 +58,7 @@ namespace SnowballSquad.Tests
             Assert.True(Match.Player.Combat.Charging);
             Assert.True(Match.Player.Combat.Charge > .2f);
             Assert.Contains(Labels(), l => l.EndsWith("%") && l.Contains("m  /  "));
+            Assert.True(Shows("RING = APPROXIMATE GROUND LANDING"));
             Input.SetKey(KeyCode.Mouse0, false);
             Frames(2);
             Assert.Equal(1, Match.PlayerThrows);
