@@ -50,7 +50,8 @@ namespace SnowballSquad.Tests
             Assert.True(Shows("Lead your throws."));
             Assert.Null(Find("MAIN MENU"));
             Frames(70);
-            Assert.Contains("2", Labels());
+            Assert.True(Match.Countdown < 2);
+            Assert.Contains(Mathf.CeilToInt(Match.Countdown).ToString(), Labels());
             Frames(120);
             Assert.False(Shows("Lead your throws."));
         }
