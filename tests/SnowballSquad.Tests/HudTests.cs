@@ -57,42 +57,34 @@ namespace SnowballSquad.Tests
         }
 
         [Fact]
-        public void ResultShowsHitsAccuracyAndRewardsThenRematchAndMainMenu()
+        public void WonBattleShowsHitsAccuracyAndRewardsThenTheNextBattle()
+        {
+            FirstBattle();
+            for (int i = 0; i < 3 && Match.Phase == MatchPhase.Fighting; i++) { ThrowAtCloseRival(); Frames(20); }
+            Assert.Equal(MatchPhase.Finished, Match.Phase);
+            Assert.Contains("YOU WIN!", Labels());
+            Assert.True(Shows("3 hits from 3 throws\n100% accuracy. Another round?\n+40 coins  /  +120 XP"));
+            Press("NEXT BATTLE");
+            Assert.Equal(1, Match.CampaignIndex);
+            Assert.Equal(MatchPhase.Countdown, Match.Phase);
+            Assert.True(LocalProgress.Stars(0) > 0);
+        }
+
+        [Fact]
+        public void RematchRestartsAndMainMenuLeavesTheMatch()
         {
             Duel();
-            Point(At + new Vector3(0, 0, -5));
-            Key(KeyCode.Mouse0, 20);
-            Frames(2);
-            Assert.Equal(1, Match.PlayerThrows);
             Match.Opponent.Health.ApplyDamage(1000);
             Frames(2);
-            Assert.Contains("YOU WIN!", Labels());
-            Assert.True(Shows("0 hits from 1 throws\n0% accuracy. Another round?\n+40 coins  /  +120 XP"));
             Press("REMATCH   /   R");
             Assert.Equal(MatchPhase.Countdown, Match.Phase);
-            Assert.Equal(0, Match.PlayerThrows);
+            Assert.Equal(100, Match.Opponent.Health.Current);
             Frames(190);
             Press("II  PAUSE");
             Press("MAIN MENU");
             Assert.True(Match.InMenu);
             Assert.NotNull(Find("SOLO PLAY"));
             Assert.Null(Find("II  PAUSE"));
-        }
-
-        [Fact]
-        public void WonCampaignBattleOffersTheNextBattle()
-        {
-            Start();
-            Press("PLAY CAMPAIGN    >");
-            Press("01  \nFirst snowfall");
-            Press("START BATTLE   >");
-            Frames(190);
-            Match.Opponent.Health.ApplyDamage(1000);
-            Frames(2);
-            Press("NEXT BATTLE");
-            Assert.Equal(1, Match.CampaignIndex);
-            Assert.Equal(MatchPhase.Countdown, Match.Phase);
-            Assert.True(LocalProgress.Stars(0) > 0);
         }
 
         [Fact]

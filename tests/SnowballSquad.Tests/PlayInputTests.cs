@@ -17,6 +17,26 @@ namespace SnowballSquad.Tests
             Frames(190);
             Assert.Equal(MatchPhase.Fighting, Match.Phase);
         }
+        /// <summary>PLAY CAMPAIGN, battle 1 (a rival that never dodges), START BATTLE, into the fight.</summary>
+        protected void FirstBattle()
+        {
+            Start();
+            Press("PLAY CAMPAIGN    >");
+            Press("01  \nFirst snowfall");
+            Press("START BATTLE   >");
+            Frames(190);
+            Assert.Equal(MatchPhase.Fighting, Match.Phase);
+        }
+        /// <summary>Packs a full snowball, then, with the rival 3.5 m ahead, aims at it and lets go.</summary>
+        protected void ThrowAtCloseRival()
+        {
+            Input.SetKey(KeyCode.Mouse0, true);
+            Frames(90);
+            Match.Opponent.Motor.Teleport(At + new Vector3(0, 0, 3.5f));
+            Point(Match.Opponent.transform.position + Vector3.up * .8f);
+            Frames(1);
+            Input.SetKey(KeyCode.Mouse0, false);
+        }
         protected static void Key(KeyCode key, int frames = 1) { Input.SetKey(key, true); Frames(frames); Input.SetKey(key, false); Frames(1); }
         /// <summary>Puts the cursor over a point of the world, as the match camera shows it.</summary>
         protected void Point(Vector3 world) => Input.mousePosition = Match.Camera.View.WorldToScreenPoint(world);
@@ -151,6 +171,21 @@ namespace SnowballSquad.Tests
             Assert.Equal(0, Match.PlayerThrows);
             Engine.Suspend(true);
             Assert.Equal(MatchPhase.Paused, Match.Phase);
+        }
+
+        [Fact]
+        public void CameraShakesOnHits()
+        {
+            FirstBattle();
+            Transform camera = Match.Camera.View.transform;
+            Vector3 still = camera.position;
+            ThrowAtCloseRival();
+            float shake = 0;
+            for (int i = 0; i < 20; i++) { Frames(1); shake = Mathf.Max(shake, Vector3.Distance(camera.position, still)); }
+            Assert.Equal(1, Match.PlayerHits);
+            Assert.True(shake > .01f, "the camera shakes on the hit: " + shake);
+            Frames(30);
+            Assert.Equal(still, camera.position);
         }
 
         [Fact]
