@@ -18,6 +18,10 @@ namespace SnowballSquad.Tests
     {
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "snowball-tests-" + Guid.NewGuid().ToString("N"));
         protected MatchManager Match;
+        static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+        static readonly string Build = Path.Combine(Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/'))), "net10.0");
+        /// <summary>The built program of a project under stubs/, run as a child process with dotnet.</summary>
+        protected static string Program(string project) => Path.Combine(Root, "stubs", project, "bin", Build, project + ".dll");
 
         protected Game()
         {

@@ -20,9 +20,6 @@ namespace SnowballSquad.Tests
     /// </summary>
     public abstract class Online : Game
     {
-        static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
-        static readonly string Build = Path.Combine(Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/'))), "net10.0");
-        protected static string Program(string project) => Path.Combine(Root, "stubs", project, "bin", Build, project + ".dll");
         protected Process Server;
         protected string Address;
 
