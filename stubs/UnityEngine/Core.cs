@@ -8,15 +8,14 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName, fileName; public int order; }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName; }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class MinAttribute : Attribute { public MinAttribute(float min) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public readonly Type m_Type0; public RequireComponent(Type type) { m_Type0 = type; } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DefaultExecutionOrder : Attribute { public readonly int order; public DefaultExecutionOrder(int order) { this.order = order; } }
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane }
 
     public class Object
     {
@@ -25,9 +24,6 @@ namespace UnityEngine
         internal bool destroyed, destroyQueued;
         string objectName = "";
         public virtual string name { get => objectName; set => objectName = value; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => id;
-        internal bool Alive => !destroyed;
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
         public static bool operator ==(Object a, Object b)
         {
@@ -41,16 +37,11 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object target, float delay = 0) { if (target) Engine.QueueDestroy(target); }
-        public static void DestroyImmediate(Object target) { if (target) Engine.DestroyNow(target); }
         internal virtual void OnDestroyObject() { }
         internal Object CloneShallow() { var o = (Object)MemberwiseClone(); o.id = ++nextId; o.destroyed = o.destroyQueued = false; return o; }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = false) where T : Object => (T)Engine.Clone(original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        { var o = (T)Engine.Clone(original, null, false); Transform t = o is GameObject g ? g.transform : (o as Component)?.transform; if (t) { t.position = position; t.rotation = rotation; } return o; }
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>().FirstOrDefault();
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsByType<T>() where T : Object
         {
             if (typeof(GameObject) == typeof(T)) return Engine.Scene.Where(g => g.activeInHierarchy).Cast<T>().ToArray();
@@ -80,10 +71,8 @@ namespace UnityEngine
             if (!asset) Engine.Scene.Add(this);
             foreach (var type in types) if (type != typeof(Transform) && type != typeof(RectTransform)) AddComponent(type);
         }
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string value) => tag == value;
         public void SetActive(bool value)
         {
             if (value == active) return;
@@ -108,8 +97,6 @@ namespace UnityEngine
         }
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault(c => (c as Object));
         public Component GetComponent(Type type) => components.FirstOrDefault(c => c && type.IsInstanceOfType(c));
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
         public static GameObject CreatePrimitive(PrimitiveType type) => Engine.Primitive(type);
         public static GameObject Find(string name) => Engine.Scene.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
@@ -120,16 +107,11 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string value) => gameObject.tag == value;
         internal virtual void OnAdded() { }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() { for (var t = transform; t; t = t.parent) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; } return default; }
     }
 
     public class Behaviour : Component
@@ -148,10 +130,6 @@ namespace UnityEngine
         internal bool awoken, started;
         internal int order, sequence;
         internal Action update, fixedUpdate, lateUpdate;
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -175,14 +153,10 @@ namespace UnityEngine
             dirty = false;
         }
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public Transform root { get { var t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         public Vector3 localPosition { get => localPos; set { localPos = value; Changed(); } }
         public Quaternion localRotation { get => localRot; set { localRot = value; Changed(); } }
         public Vector3 localScale { get => localScl; set { localScl = value; Changed(); } }
-        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Matrix4x4 localToWorldMatrix { get { Refresh(); return world; } }
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
         public Vector3 position
@@ -195,26 +169,18 @@ namespace UnityEngine
             get { Refresh(); return worldRot; }
             set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale
         {
             get { var p = parentTransform == null ? Vector3.one : parentTransform.lossyScale; return new Vector3(p.x * localScl.x, p.y * localScl.y, p.z * localScl.z); }
         }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
-        public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void Translate(Vector3 d) => position += d;
-        public void Rotate(Vector3 euler) => localRotation = localRot * Quaternion.Euler(euler);
         public void LookAt(Vector3 target, Vector3 worldUp) { var d = target - position; if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d, worldUp); }
         public void LookAt(Vector3 target) => LookAt(target, Vector3.up);
-        public void LookAt(Transform target) => LookAt(target.position);
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -235,11 +201,8 @@ namespace UnityEngine
             else Changed();
             Engine.ActivationChanged(gameObject, before);
         }
-        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
         public void SetSiblingIndex(int index) { if (parentTransform == null) return; var list = parentTransform.children; list.Remove(this); list.Insert(Mathf.Clamp(index, 0, list.Count), this); }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
         public Transform Find(string path)
         {
             Transform current = this;
@@ -275,12 +238,11 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waiting;
         internal int frame;
-        internal bool stopped, done;
+        internal bool done;
     }
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; internal float until = -1; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -294,6 +256,4 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { seconds = time; }
         public override bool keepWaiting { get { if (until < 0) until = Time.realtimeSinceStartup + seconds; if (Time.realtimeSinceStartup < until) return true; until = -1; return false; } }
     }
-    public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> test; public WaitUntil(Func<bool> test) { this.test = test; } public override bool keepWaiting => !test(); }
-    public sealed class WaitWhile : CustomYieldInstruction { readonly Func<bool> test; public WaitWhile(Func<bool> test) { this.test = test; } public override bool keepWaiting => test(); }
 }

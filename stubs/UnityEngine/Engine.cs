@@ -73,7 +73,6 @@ namespace UnityEngine
             Starts();
             foreach (var b in Live()) if (b.update != null && b.isActiveAndEnabled) Call(b.update);
             Resume(c => c.waiting == null ? c.frame < Time.frameCount
-                : c.waiting is WaitForSeconds w ? Time.time >= w.until
                 : c.waiting is CustomYieldInstruction y ? !y.keepWaiting
                 : c.waiting is Coroutine other && other.done);
             Starts();
@@ -170,13 +169,11 @@ namespace UnityEngine
             if (!co.done) coroutines.Add(co);
             return co;
         }
-        internal static void StopCoroutines(MonoBehaviour owner) { foreach (var c in coroutines) if (c.owner == (object)owner) c.stopped = true; }
         static void Resume(Func<Coroutine, bool> ready)
         {
             foreach (var co in coroutines.ToList())
             {
-                if (co.stopped || !co.owner || !co.owner.gameObject.activeInHierarchy) { co.done = true; coroutines.Remove(co); continue; }
-                if (co.waiting is WaitForSeconds w && w.until < 0) w.until = Time.time + w.seconds;
+                if (!co.owner || !co.owner.gameObject.activeInHierarchy) { co.done = true; coroutines.Remove(co); continue; }
                 if (!ready(co)) continue;
                 Advance(co);
                 if (co.done) coroutines.Remove(co);
@@ -184,7 +181,7 @@ namespace UnityEngine
         }
         static void Advance(Coroutine co)
         {
-            while (co.stack.Count > 0 && !co.stopped)
+            while (co.stack.Count > 0)
             {
                 var top = co.stack.Peek();
                 bool moved;
@@ -194,7 +191,6 @@ namespace UnityEngine
                 var current = top.Current;
                 if (current is IEnumerator nested && !(current is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
                 co.waiting = current; co.frame = Time.frameCount;
-                if (current is WaitForSeconds seconds) seconds.until = Time.time + seconds.seconds;
                 return;
             }
             co.done = true;

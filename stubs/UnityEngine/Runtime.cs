@@ -16,20 +16,18 @@ namespace UnityEngine
     {
         static readonly Stopwatch clock = new Stopwatch();
         static double skew, lastFrame;
-        static float scaledDelta, unscaledDelta, scaledTime, scale = 1;
+        static float scaledDelta, unscaledDelta, scale = 1;
         internal static bool inFixed;
         public static float timeScale { get => scale; set => scale = Mathf.Max(0, value); }
         public static float fixedDeltaTime { get; set; } = .02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3;
         public static float deltaTime => inFixed ? fixedDeltaTime : scaledDelta;
-        public static float fixedTime => time;
         public static float unscaledDeltaTime => unscaledDelta;
-        public static float time => scaledTime;
         public static float unscaledTime => (float)lastFrame;
         public static float realtimeSinceStartup => (float)(clock.Elapsed.TotalSeconds + skew);
         public static double realtimeSinceStartupAsDouble => clock.Elapsed.TotalSeconds + skew;
         public static int frameCount { get; private set; }
-        internal static void Reset() { clock.Restart(); skew = lastFrame = 0; scaledDelta = unscaledDelta = scaledTime = 0; scale = 1; fixedDeltaTime = .02f; frameCount = 0; inFixed = false; }
+        internal static void Reset() { clock.Restart(); skew = lastFrame = 0; scaledDelta = unscaledDelta = 0; scale = 1; fixedDeltaTime = .02f; frameCount = 0; inFixed = false; }
         internal static void BeginFrame(float delta)
         {
             if (!clock.IsRunning) clock.Start();
@@ -37,11 +35,11 @@ namespace UnityEngine
             if (delta >= 0 && now < lastFrame + delta) { skew += lastFrame + delta - now; now = lastFrame + delta; }
             unscaledDelta = (float)(now - lastFrame); lastFrame = now;
             scaledDelta = Mathf.Min(unscaledDelta, maximumDeltaTime) * scale;
-            scaledTime += scaledDelta; frameCount++;
+            frameCount++;
         }
     }
 
-    public enum RuntimePlatform { LinuxPlayer = 13, WindowsPlayer = 2, OSXPlayer = 1, Android = 11, IPhonePlayer = 8 }
+    public enum RuntimePlatform { LinuxPlayer = 13 }
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Application
@@ -53,13 +51,9 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static bool isMobilePlatform => false;
-        public static bool isPlaying => true;
         public static bool isFocused { get; internal set; } = true;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string unityVersion => "stand-in";
-        public static string persistentDataPath => PlayerPrefs.Folder;
-        public static string dataPath => AppContext.BaseDirectory;
-        public static void Quit() => Quit(0);
         public static void Quit(int code) { quitRequested = true; exitCode = code; }
         internal static void Reset() { quitRequested = false; exitCode = 0; targetFrameRate = -1; runInBackground = false; isFocused = true; logMessageReceived = null; }
         internal static void Log(string message, string stack, LogType type)
@@ -74,22 +68,19 @@ namespace UnityEngine
     {
         public static void Log(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Log);
         public static void LogWarning(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Warning);
-        public static void LogError(object message) => Application.Log(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Error);
         public static void LogException(Exception e) => Application.Log(e.GetType().Name + ": " + e.Message, e.StackTrace ?? "", LogType.Exception);
-        public static void Assert(bool condition, object message = null) { if (!condition) Application.Log("Assertion failed" + (message == null ? "" : ": " + message), Environment.StackTrace, LogType.Assert); }
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 1600;
         public static int height { get; set; } = 900;
-        public static float dpi => 96;
         public static Rect safeArea => new Rect(0, 0, width, height);
         internal static void Reset() { width = 1600; height = 900; }
     }
 
-    public enum ShadowQuality { Disable, HardOnly, All }
-    public enum ShadowResolution { Low, Medium, High, VeryHigh }
+    public enum ShadowQuality { Disable, All = 2 }
+    public enum ShadowResolution { Medium = 1, High }
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; } = 1;
@@ -139,9 +130,7 @@ namespace UnityEngine
         public static int GetInt(string key, int fallback = 0) => Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : fallback;
         public static float GetFloat(string key, float fallback = 0) => Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : fallback;
         public static string GetString(string key, string fallback = "") => Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : fallback;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
         public static void Save()
         {
             Directory.CreateDirectory(Folder);
@@ -164,7 +153,6 @@ namespace UnityEngine
             Fill(target, JsonNode.Parse(json) as JsonObject ?? throw new ArgumentException("JSON parse error: expected an object"));
             return target;
         }
-        public static void FromJsonOverwrite(string json, object target) => Fill(target, JsonNode.Parse(json) as JsonObject);
         static IEnumerable<FieldInfo> Fields(Type type) => type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
             .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized);
         static bool Serializable(Type t) => t.IsDefined(typeof(SerializableAttribute), false) && !t.IsPrimitive && t != typeof(string) && !t.IsEnum;
@@ -250,6 +238,5 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene { public string name => "Main"; }
-    public static class SceneManager { public static Scene GetActiveScene() => new Scene(); }
+    public struct Scene { } // the game only names the namespace
 }
