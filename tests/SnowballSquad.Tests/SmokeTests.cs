@@ -9,7 +9,7 @@ namespace SnowballSquad.Tests
     public sealed class SmokeTests : Game
     {
         [Fact]
-        public void HeadlessSmokeRunPassesFromCleanFolder()
+        public async Task HeadlessSmokeRunPassesFromCleanFolder()
         {
             var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = Folder };
             info.ArgumentList.Add(Program("Player")); info.ArgumentList.Add("--smoke-test");
@@ -26,7 +26,7 @@ namespace SnowballSquad.Tests
             Assert.Equal(0, report.RootElement.GetProperty("errors").GetArrayLength());
             Assert.Equal(passed, report.RootElement.GetProperty("checks").GetArrayLength());
             Assert.Equal(30, passed);
-            Assert.Contains("SNOWBALL_SMOKE_RESULT " + passed + " passed / 0 failed / 0 runtime errors", output.Result);
+            Assert.Contains("SNOWBALL_SMOKE_RESULT " + passed + " passed / 0 failed / 0 runtime errors", await output);
             Assert.True(File.Exists(Path.Combine(Folder, "Artifacts", "model-preview.png")));
         }
     }
