@@ -101,8 +101,7 @@ namespace UnityEngine
                 if (!b.started && b.isActiveAndEnabled)
                 {
                     b.started = true;
-                    try { if (Invoke(b, "Start") is IEnumerator routine) StartCoroutine(b, routine); }
-                    catch (Exception e) { Debug.LogException(e); }
+                    if (Invoke(b, "Start") is IEnumerator routine) StartCoroutine(b, routine);
                 }
         }
         static void Call(Action action) { try { action(); } catch (Exception e) { Debug.LogException(e); } }
