@@ -376,7 +376,7 @@ namespace SnowballSquad
             opened = false; canvas.gameObject.SetActive(false);
             match.StartBattle(level, 0);
         }
-        public void HideForOnline() { opened = false; canvas.gameObject.SetActive(false); }
+        public void HideForOnline() { opened = false; walletOpen = friendsOpen = rankedOpen = lockerOpen = false; canvas.gameObject.SetActive(false); }
         void ShowOnline()
         {
             Page("ONLINE  /  FRIEND ROOMS + RANKED PREVIEW");

@@ -247,8 +247,10 @@ namespace SnowballSquad
         {
             if(!Playing||!Connected)return;
             // One-shot inputs are OR-ed across frames between sends, so a release, dodge or
-            // ability pressed on a frame that isn't sent is still delivered once.
+            // ability pressed on a frame that isn't sent is still delivered once; they are consumed
+            // from the command here, as the actor's step does offline.
             var command=match.Player.Command;pendingRelease|=command.release;pendingDodge|=command.dodge;pendingAbility|=command.ability;
+            match.Player.Command.ability=match.Player.Command.dodge=match.Player.Command.release=false;
             if(Time.unscaledTime<sendAt)return;
             // Input goes out about 30 times a second on unscaled time, so pausing or slowing time
             // doesn't throttle it. The sequence number increases with every send.

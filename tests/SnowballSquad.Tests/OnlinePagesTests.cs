@@ -200,7 +200,10 @@ namespace SnowballSquad.Tests
             rival.Send("leave");
             Until(() => Match.Phase == MatchPhase.Finished, "the result", 6);
             Assert.Equal("YOU WIN!", Match.Result);
-            Frames(1);
+            Until(() => Client.Profile.r1 == 1256, "the profile refreshed after the match");
+            Frames(2);                                           // the refresh leaves the result in view
+            Assert.False(Object.FindFirstObjectByType<FrontEnd>().IsOpen);
+            Assert.True(Shows("YOU WIN!") && !Shows("Match in progress"), string.Join(" | ", Labels()));
             Press("MAIN MENU");
             Press("RANKED");
             UntilShows("1256 RATING");

@@ -105,5 +105,31 @@ namespace SnowballSquad.Tests
             Frames(10);                                          // a closed socket reports no second loss
             Assert.True(Shows("Connection lost. Reconnect from Online."), string.Join(" | ", Labels()));
         }
+
+        [Fact]
+        public void OneClickThrowsOnceAndOneSpaceDodgesOnce()
+        {
+            StartServer();
+            StartOnline();
+            using var rival = new Peer(Address);
+            rival.Send("queue", size: 1);
+            Press("RANKED");
+            Press("CONNECT TO RANKED");
+            UntilShows("FIND 1V1 MATCH");
+            Press("FIND 1V1 MATCH");
+            Until(() => Match.Online && Match.Phase == MatchPhase.Fighting, "the fight", 8);
+            JsonNode Me(JsonObject state) => state["players"].AsArray().First(p => (string)p["id"] == Client.AccountId);
+            rival.Next("state", m => (float)m["time"] > 0.2f);
+            Input.mousePosition = Match.Camera.View.WorldToScreenPoint(Match.Enemies[0].transform.position);
+            Input.SetKey(KeyCode.Mouse0, true);
+            rival.Next("state", m => (float)Me(m)["charge"] > 0.1f);
+            Input.SetKey(KeyCode.Mouse0, false);
+            rival.Next("state", m => (int)Me(m)["throws"] == 1);
+            Input.SetKey(KeyCode.Space, true); Frames(1); Input.SetKey(KeyCode.Space, false);
+            rival.Next("state", m => (float)Me(m)["dodge"] > 0);
+            // Held one-shots would throw every half second and dodge again the moment the cooldown ends.
+            var after = rival.Next("state", m => (float)Me(m)["dodge"] == 0 || (int)Me(m)["throws"] > 1, 5);
+            Assert.Equal(1, (int)Me(after)["throws"]);
+        }
     }
 }
