@@ -1,7 +1,9 @@
 // Stand-in for the engine's asset import, as Resources.Load reads it: a rigged model is a JSON file
 // of bones (name, parent, local position, optional euler rotation and a box of the body part,
-// weighted to that bone) built into a prefab; an audio clip is a PCM WAV file.
+// weighted to that bone) built into a prefab; an audio clip is a PCM WAV file; a texture is a PNG,
+// loaded blank at the size its header gives.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -16,6 +18,7 @@ namespace UnityEngine
         {
             [".json"] = (file, type) => type.IsAssignableFrom(typeof(GameObject)) ? Model(file) : null,
             [".wav"] = (file, type) => type.IsAssignableFrom(typeof(AudioClip)) ? Wave(file) : null,
+            [".png"] = (file, type) => type.IsAssignableFrom(typeof(Texture2D)) ? Image(file) : null,
         };
 
         static Vector3 V(JsonElement e, int at = 0) => new Vector3(e[at].GetSingle(), e[at + 1].GetSingle(), e[at + 2].GetSingle());
@@ -61,6 +64,14 @@ namespace UnityEngine
             material.SetColor("_CoatReference", color);
             skin.sharedMesh = mesh; skin.sharedMaterial = material; skin.bones = bones.ToArray(); skin.rootBone = bones[0];
             return root;
+        }
+
+        /// <summary>A PNG as a blank texture of the width and height in its header.</summary>
+        static Texture2D Image(string file)
+        {
+            var bytes = File.ReadAllBytes(file);
+            if (bytes.Length < 24 || Encoding.ASCII.GetString(bytes, 12, 4) != "IHDR") return null;
+            return new Texture2D(BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(20)), TextureFormat.RGBA32, false);
         }
 
         /// <summary>A PCM WAV (8 or 16 bits) as a clip of its samples.</summary>

@@ -19,6 +19,16 @@ namespace SnowballSquad.Tests
         static bool Enabled(string label) => Find(label).IsInteractable();
 
         [Fact]
+        public void SoloPlayShowsTheChosenArenasPreview()
+        {
+            Start();
+            Press("SOLO PLAY");
+            Assert.Equal("Arena0", Object.FindObjectsByType<RawImage>().Single(r => r.name == "Map artwork").texture.name);
+            Press(ArenaDefinition.All[3].Name);
+            Assert.Equal("Arena3", Object.FindObjectsByType<RawImage>().Single(r => r.name == "Map artwork").texture.name);
+        }
+
+        [Fact]
         public void HomeShowsLevelCoinsXpBarAndEveryButtonOpensItsPage()
         {
             Seed(Economy + "coins", 75); Seed(Economy + "xp", 620);
