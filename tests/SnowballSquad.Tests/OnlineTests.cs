@@ -64,18 +64,25 @@ namespace SnowballSquad.Tests
             Assert.Equal(id, Client.AccountId);
         }
 
-        [Fact]
-        public void RankedMatchFollowsServerUntilConnectionIsLost()
+        /// <summary>A rival queues, then the player finds a ranked 1v1 from the RANKED page; returns the rival once the match is on.</summary>
+        Peer RankedMatch()
         {
-            StartServer();
-            StartOnline();
-            using var rival = new Peer(Address);
+            var rival = new Peer(Address);
             rival.Send("queue", size: 1);
             Press("RANKED");
             Press("CONNECT TO RANKED");
             UntilShows("FIND 1V1 MATCH");
             Press("FIND 1V1 MATCH");
             Until(() => Match.Online, "the match");
+            return rival;
+        }
+
+        [Fact]
+        public void RankedMatchFollowsServerUntilConnectionIsLost()
+        {
+            StartServer();
+            StartOnline();
+            using var rival = RankedMatch();
             Assert.Same(Match.Allies[0], Match.Player);
             Assert.Equal(MatchPhase.Countdown, Match.Phase);
             var enemy = Match.Enemies[0];
@@ -111,13 +118,8 @@ namespace SnowballSquad.Tests
         {
             StartServer();
             StartOnline();
-            using var rival = new Peer(Address);
-            rival.Send("queue", size: 1);
-            Press("RANKED");
-            Press("CONNECT TO RANKED");
-            UntilShows("FIND 1V1 MATCH");
-            Press("FIND 1V1 MATCH");
-            Until(() => Match.Online && Match.Phase == MatchPhase.Fighting, "the fight", 8);
+            using var rival = RankedMatch();
+            Until(() => Match.Phase == MatchPhase.Fighting, "the fight", 5);
             JsonNode Me(JsonObject state) => state["players"].AsArray().First(p => (string)p["id"] == Client.AccountId);
             rival.Next("state", m => (float)m["time"] > 0.2f);
             Input.mousePosition = Match.Camera.View.WorldToScreenPoint(Match.Enemies[0].transform.position);
