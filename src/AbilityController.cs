@@ -27,8 +27,8 @@ namespace SnowballSquad
             // at most 12 hits are read.
             int found=Physics.OverlapBoxNonAlloc(position,overlapTestSize,overlaps,rotation,257,QueryTriggerInteraction.Ignore);
             if(found>0)return false;
-            // Walls are kept inside fixed arena bounds.
-            if(Mathf.Abs(position.x)>10.7f||Mathf.Abs(position.z)>7.5f)return false;
+            // Walls are kept inside the current arena's bounds.
+            if(Mathf.Abs(position.x)>actor.Match.Map.HalfSize.x-1.3f||Mathf.Abs(position.z)>actor.Match.Map.HalfSize.y-1.5f)return false;
             actor.Match.CreateWall(position,rotation,ability);
             // Cooldown starts only once a wall is actually created.
             Remaining=ability.cooldown;return true;

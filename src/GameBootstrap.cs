@@ -488,8 +488,8 @@ namespace SnowballSquad
             // and total health above 60 per ally; two allies with 130 total get 3. Automated runs
             // record no progress or rewards.
             if (CampaignIndex >= 0 && result == "YOU WIN!" && !InputController.Automation)
-                LocalProgress.Complete(CampaignIndex, Living(0) == Allies.Count
-                    ? (TeamHealth(0) > 60f * Allies.Count ? 3 : 2) : 1);
+                LocalProgress.Complete(CampaignIndex, Living(0) == Allies.Count(actor => actor.gameObject.activeSelf)
+                    ? (TeamHealth(0) > 60f * Allies.Count(actor => actor.gameObject.activeSelf) ? 3 : 2) : 1);
             if (!InputController.Automation) PlayerEconomy.Reward(result == "YOU WIN!");
         }
 

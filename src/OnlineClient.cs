@@ -37,8 +37,10 @@ namespace SnowballSquad
             try
             {
                 token.ThrowIfCancellationRequested();
-                // The 15-second receive timeout bounds the handshake response wait. A fresh
-                // session is opened per connection and owned by this instance.
+                // The 15-second receive timeout bounds the handshake response wait only; it is lifted
+                // before the upgrade, since the socket takes the request's timeouts and an idle
+                // server may send nothing for longer. A fresh session is opened per connection and
+                // owned by this instance.
                 openedSession=WinHttpOpen("SnowballSquad/0.4",4,null,null,0);Check(openedSession!=System.IntPtr.Zero);Check(WinHttpSetTimeouts(openedSession,5000,5000,5000,15000));
                 openedConnection=WinHttpConnect(openedSession,uri.Host,(ushort)uri.Port,0);Check(openedConnection!=System.IntPtr.Zero);
                 request=WinHttpOpenRequest(openedConnection,"GET",uri.PathAndQuery,null,null,System.IntPtr.Zero,uri.Scheme=="wss"?8388608u:0);Check(request!=System.IntPtr.Zero);
@@ -46,7 +48,7 @@ namespace SnowballSquad
                 // Any status other than 101 means the server refused the WebSocket upgrade, for
                 // example with a plain HTTP error page.
                 uint bytes=4;uint status;Check(WinHttpQueryHeaders(request,536870931,null,out status,ref bytes,System.IntPtr.Zero));if(status!=101)throw new System.InvalidOperationException("WebSocket upgrade returned HTTP "+status);
-                openedSocket=WinHttpWebSocketCompleteUpgrade(request,System.IntPtr.Zero);Check(openedSocket!=System.IntPtr.Zero);
+                Check(WinHttpSetTimeouts(request,5000,5000,5000,0));openedSocket=WinHttpWebSocketCompleteUpgrade(request,System.IntPtr.Zero);Check(openedSocket!=System.IntPtr.Zero);
                 token.ThrowIfCancellationRequested();
                 // Clearing the locals after the handoff stops the finally block from closing
                 // handles the fields now own.

@@ -330,7 +330,7 @@ BOOL WinHttpQueryHeaders(void *request, uint32_t info, const uint16_t *name, uin
     return 1;
 }
 
-/* The WebSocket handle takes the request's socket and read-ahead; its receive never times out. */
+/* The WebSocket handle takes the request's socket, read-ahead and timeouts (0: none). */
 void *WinHttpWebSocketCompleteUpgrade(void *request, void *context) {
     (void)context;
     Handle *r = acquire(request, REQUEST), *h;
@@ -341,7 +341,7 @@ void *WinHttpWebSocketCompleteUpgrade(void *request, void *context) {
     pthread_mutex_unlock(&registry);
     memcpy(h->in, r->in + r->in_pos, r->in_len - r->in_pos);
     h->in_len = r->in_len - r->in_pos;
-    set_timeouts(h->fd, 0, 0);
+    set_timeouts(h->fd, r->timeout_send, r->timeout_receive);
     release(r);
     return h;
 }

@@ -62,6 +62,11 @@ namespace SnowballSquad.Tests
             Press("CONNECT");
             UntilShows("Connected. Ranked 1v1:");
             Assert.Equal(id, Client.AccountId);
+            // The server stays silent past the handshake's 15-second receive timeout; the
+            // connection holds.
+            System.Threading.Thread.Sleep(16000);
+            Frames(2);
+            Assert.True(Client.Connected, Client.Status);
         }
 
         /// <summary>A rival queues, then the player finds a ranked 1v1 from the RANKED page; returns the rival once the match is on.</summary>

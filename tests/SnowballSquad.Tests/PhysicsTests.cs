@@ -142,6 +142,10 @@ namespace SnowballSquad.Tests
             Player.Motor.Teleport(new Vector3(0, 0, -3));
             Wall(Vector3.back);
             Assert.True(GameObject.Find("Temporary snow wall"));
+            // A larger arena's bounds are its own.
+            Duel(new Vector3(12, 0, -3), Behind, 4);
+            Wall(Vector3.right);
+            Assert.True(GameObject.Find("Temporary snow wall"));
         }
 
         [Fact]

@@ -61,6 +61,12 @@ namespace SnowballSquad.Tests
             Press("MAIN MENU");
             Press("PLAY CAMPAIGN    >");
             Assert.True(Find("07  **\nThe third mitten").IsInteractable());
+            // Back to a one-character battle: the squad's resting actors don't count against a flawless win.
+            Press("01  \nFirst snowfall");
+            Press("START BATTLE   >");
+            Fight();
+            KnockOut(Active(Match.Enemies));
+            Assert.Equal(3, LocalProgress.Stars(0));
         }
 
         [Fact]
