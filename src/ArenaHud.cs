@@ -80,7 +80,7 @@ namespace SnowballSquad
 
             playerLabel = WorldLabel("YOU", owner.Player.Tint); enemyLabel = WorldLabel("ROOK", owner.Opponent.Tint);
             fps = Label("", safe, Vector2.zero, new Vector2(150, 20), 10, muted, FontStyle.Normal, TextAnchor.MiddleLeft); fps.rectTransform.anchorMin = fps.rectTransform.anchorMax = Vector2.zero; fps.rectTransform.anchoredPosition = new Vector2(24,28);
-            shade = new GameObject("Modal shade", typeof(RectTransform), typeof(Image)); shade.transform.SetParent(safe, false); RectTransform shaderRect = shade.GetComponent<RectTransform>(); shaderRect.anchorMin = Vector2.zero; shaderRect.anchorMax = Vector2.one; shaderRect.offsetMin = shaderRect.offsetMax = Vector2.zero;
+            shade = new GameObject("Modal shade", typeof(RectTransform), typeof(Image)); shade.transform.SetParent(safe, false); RectTransform shadeRect = shade.GetComponent<RectTransform>(); shadeRect.anchorMin = Vector2.zero; shadeRect.anchorMax = Vector2.one; shadeRect.offsetMin = shadeRect.offsetMax = Vector2.zero;
             shade.GetComponent<Image>().color = new Color(.035f,.13f,.19f,.49f);
             modal = Panel("Duel status", shade.transform, new Vector2(.5f,.5f), new Vector2(470,326), new Vector2(-235,163), paper);
             modalLocation = Label("", modal, new Vector2(0,-25), new Vector2(470,25), 12, muted, FontStyle.Bold, TextAnchor.MiddleCenter);
@@ -109,7 +109,7 @@ namespace SnowballSquad
         }
         Image Fill(RectTransform parent, Color color) { RectTransform rect = Rect("Fill", parent, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero); Image image = rect.gameObject.AddComponent<Image>(); image.color = color; image.sprite = round; image.type = Image.Type.Filled; image.fillMethod = Image.FillMethod.Horizontal; image.raycastTarget = false; return image; }
         static RectTransform Rect(string name, Transform parent, Vector2 min, Vector2 max, Vector2 offsetMin, Vector2 offsetMax)
-        { GameObject object_ = new GameObject(name, typeof(RectTransform)); object_.transform.SetParent(parent, false); RectTransform rect = object_.GetComponent<RectTransform>(); rect.anchorMin = min; rect.anchorMax = max; rect.offsetMin = offsetMin; rect.offsetMax = offsetMax; return rect; }
+        { GameObject rectObject = new GameObject(name, typeof(RectTransform)); rectObject.transform.SetParent(parent, false); RectTransform rect = rectObject.GetComponent<RectTransform>(); rect.anchorMin = min; rect.anchorMax = max; rect.offsetMin = offsetMin; rect.offsetMax = offsetMax; return rect; }
         RectTransform Panel(string name, Transform parent, Vector2 anchor, Vector2 size, Vector2 position, Color color)
         { RectTransform rect = Rect(name, parent, anchor, anchor, Vector2.zero, Vector2.zero); rect.pivot = new Vector2(0, 1); rect.sizeDelta = size; rect.anchoredPosition = position; Image image = rect.gameObject.AddComponent<Image>(); image.sprite = round; image.type = Image.Type.Sliced; image.color = color; image.raycastTarget = false; return rect; }
         Text Label(string value, Transform parent, Vector2 position, Vector2 size, int fontSize, Color color, FontStyle style = FontStyle.Normal, TextAnchor alignment = TextAnchor.MiddleLeft)
@@ -142,8 +142,8 @@ namespace SnowballSquad
             state.text = match.Phase == MatchPhase.Fighting ? (match.CampaignIndex>=0 ? "BATTLE "+(match.CampaignIndex+1)+" / "+Campaign.Battles.Length : match.SoloTitle) : match.Phase.ToString().ToUpperInvariant();
             if (!match.Online && match.Solo!=SoloMode.Duel) state.text = (match.CampaignIndex>=0?"B"+(match.CampaignIndex+1)+" / ":"")+match.SoloTitle;
             if (match.Online) { state.text="ONLINE PVP"; playerName.text="YOU"; enemyName.text="RIVALS / "+match.Living(1)+" LEFT"; }
-            float charge = match.Player.Combat.Charge; chargeFill.fillAmount = charge; float distance = Ballistics.GroundRange(charge, match.Player.Definition, 1.12f); string grip = distance < 10 ? "NEAR" : distance < 16 ? "MID" : "LONG";
-            chargeText.text = match.Player.Combat.Charging ? grip + "  /  ~" + Mathf.RoundToInt(distance) + "m  /  " + (charge >= .99f ? "RELEASE!" : Mathf.RoundToInt(charge * 100) + "%") : "HOLD  /  AIM  /  RELEASE";
+            float charge = match.Player.Combat.Charge; chargeFill.fillAmount = charge; float distance = Ballistics.GroundRange(charge, match.Player.Definition, 1.12f); string rangeBand = distance < 10 ? "NEAR" : distance < 16 ? "MID" : "LONG";
+            chargeText.text = match.Player.Combat.Charging ? rangeBand + "  /  ~" + Mathf.RoundToInt(distance) + "m  /  " + (charge >= .99f ? "RELEASE!" : Mathf.RoundToInt(charge * 100) + "%") : "HOLD  /  AIM  /  RELEASE";
             float dash = match.Player.Motor.DodgeRemaining, wall = match.Player.Ability.Remaining; dashText.text = dash>0 ? "DODGE\n"+dash.ToString("0.0")+"s" : mobileLayout ? "DODGE" : "DODGE\nSPACE"; wallText.text = wall>0 ? "WALL\n"+wall.ToString("0.0")+"s" : mobileLayout ? "WALL" : "WALL\nE";
             dashButton.interactable = dash <= 0 && match.Phase == MatchPhase.Fighting; wallButton.interactable = wall <= 0 && match.Phase == MatchPhase.Fighting;
             bool overlay = match.Phase != MatchPhase.Fighting; shade.SetActive(overlay);

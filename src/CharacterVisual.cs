@@ -67,8 +67,8 @@ namespace SnowballSquad
             heldBall.gameObject.SetActive(actor.Combat.Charging);
             heldBall.localScale=Vector3.one*Mathf.Lerp(.24f,.5f,charge);
             ring.startWidth=ring.endWidth=actor.Motor.Dodging?.15f:.065f;
-            bool editing=actor==actor.Match.Player&&!eliminated&&actor.Match.Phase==MatchPhase.Fighting;
-            aimLine.enabled=editing;directionArrow.enabled=editing;landingZone.enabled=editing&&actor.Combat.Charging;
+            bool showGuides=actor==actor.Match.Player&&!eliminated&&actor.Match.Phase==MatchPhase.Fighting;
+            aimLine.enabled=showGuides;directionArrow.enabled=showGuides;landingZone.enabled=showGuides&&actor.Combat.Charging;
             // Aim guides show only for the player while alive and fighting.
             if(aimLine.enabled)
             {

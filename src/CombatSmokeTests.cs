@@ -116,9 +116,9 @@ namespace SnowballSquad
                 var forward = Vector3.forward;
                 // Same 100 px drag and frame time, but sensitivity 0.5 against 1.5. The lower
                 // setting must turn less.
-                var light = PlayerInputController.SteerTouchAim(forward, new Vector2(100f, 0f), 900f, .5f, .016f);
+                var low = PlayerInputController.SteerTouchAim(forward, new Vector2(100f, 0f), 900f, .5f, .016f);
                 var high = PlayerInputController.SteerTouchAim(forward, new Vector2(100f, 0f), 900f, 1.5f, .016f);
-                Check(Vector3.Angle(forward, light) < Vector3.Angle(forward, high), "Sensitivity ineffective");
+                Check(Vector3.Angle(forward, low) < Vector3.Angle(forward, high), "Sensitivity ineffective");
                 // A 12 px drag must fall inside the deadzone and leave the aim vector unchanged.
                 Check(PlayerInputController.SteerTouchAim(forward, new Vector2(12f, 0f), 900f, .5f, .016f) == forward, "Deadzone failed");
             });
@@ -336,10 +336,10 @@ namespace SnowballSquad
             var arena = match.Arena;
             match.Projectiles.Clear();
             match.Feedback.Clear();
-            var playerStands = match.Player.GetComponentsInChildren<LineRenderer>();
-            var rangeStates = new bool[playerStands.Length];
+            var indicatorLines = match.Player.GetComponentsInChildren<LineRenderer>();
+            var wasEnabled = new bool[indicatorLines.Length];
             // Records each line renderer's enabled state so it can be put back exactly at the end.
-            for (int index = 0; index < playerStands.Length; index++) { rangeStates[index] = playerStands[index].enabled; playerStands[index].enabled = false; }
+            for (int index = 0; index < indicatorLines.Length; index++) { wasEnabled[index] = indicatorLines[index].enabled; indicatorLines[index].enabled = false; }
             arena.SetActive(false);
             match.Opponent.gameObject.SetActive(false);
             var camera = new GameObject("Model review camera").AddComponent<Camera>();
@@ -464,7 +464,7 @@ namespace SnowballSquad
             UnityEngine.Object.Destroy(target); UnityEngine.Object.Destroy(image); UnityEngine.Object.Destroy(camera.gameObject);
             arena.SetActive(true);
             match.Opponent.gameObject.SetActive(true);
-            for (int index = 0; index < playerStands.Length; index++) playerStands[index].enabled = rangeStates[index];
+            for (int index = 0; index < indicatorLines.Length; index++) indicatorLines[index].enabled = wasEnabled[index];
         }
 
         /// <summary>

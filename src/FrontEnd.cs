@@ -79,9 +79,9 @@ namespace SnowballSquad
             menuShade = shade.GetComponent<Image>();
             menuShade.raycastTarget = false;
 
-            RectTransform safeObject = new GameObject("Safe area", typeof(RectTransform)).GetComponent<RectTransform>();
-            safeObject.SetParent(root.transform, false);
-            safe = safeObject; safe.offsetMax = safe.offsetMin = Vector2.zero;
+            safe = new GameObject("Safe area", typeof(RectTransform)).GetComponent<RectTransform>();
+            safe.SetParent(root.transform, false);
+            safe.offsetMax = safe.offsetMin = Vector2.zero;
 
             // Sound and haptics flags from storage are applied to match feedback at startup,
             // before any menu is shown.
@@ -166,14 +166,14 @@ namespace SnowballSquad
             Text title = Label("SNOWBALL\nSQUAD", page, -570f, -110f, 560f, 190f, 72, cream); title.lineSpacing = 0.82f;
             Shadow titleShadow = title.gameObject.AddComponent<Shadow>(); titleShadow.effectDistance = new Vector2(0f, -5f); titleShadow.effectColor = new Color(0.025f, 0.055f, 0.08f, 0.75f);
             Label("Small squad. Big snowball energy.", page, -568f, -301f, 530f, 36f, 21, cream);
-            RectTransform xp = Box("Campaign progress", page, -570f, -355f, 440f, 79f, new Color(0.025f, 0.08f, 0.13f, 0.88f));
-            xp.GetComponent<Image>().sprite = rounded; xp.GetComponent<Image>().type = Image.Type.Sliced;
-            Label("LV " + PlayerEconomy.Level + "     /     " + PlayerEconomy.Coins + " COINS", xp, -202f, -11f, 400f, 28f, 20, cream);
+            RectTransform progressBox = Box("Campaign progress", page, -570f, -355f, 440f, 79f, new Color(0.025f, 0.08f, 0.13f, 0.88f));
+            progressBox.GetComponent<Image>().sprite = rounded; progressBox.GetComponent<Image>().type = Image.Type.Sliced;
+            Label("LV " + PlayerEconomy.Level + "     /     " + PlayerEconomy.Coins + " COINS", progressBox, -202f, -11f, 400f, 28f, 20, cream);
             // Levels are 250 XP each, so the remainder is progress within the current level.
             // Example: 620 XP shows 120 / 250 and a bar 192 units wide.
-            Label(PlayerEconomy.XP % 250 + " / 250 XP TO NEXT LEVEL", xp, -202f, -42f, 400f, 21f, 12, mint);
-            Box("XP track", xp, -202f, -68f, 400f, 4f, new Color(0.2f, 0.34f, 0.39f));
-            Box("XP earned", xp, -202f, -68f, 400 * (PlayerEconomy.XP % 250) / 250f, 4f, mint);
+            Label(PlayerEconomy.XP % 250 + " / 250 XP TO NEXT LEVEL", progressBox, -202f, -42f, 400f, 21f, 12, mint);
+            Box("XP track", progressBox, -202f, -68f, 400f, 4f, new Color(0.2f, 0.34f, 0.39f));
+            Box("XP earned", progressBox, -202f, -68f, 400 * (PlayerEconomy.XP % 250) / 250f, 4f, mint);
             Button("PLAY CAMPAIGN    >", -570f, -452f, 440f, 68f, ShowCampaign, true);
             Button("ONLINE PVP", -570f, -535f, 214f, 58f, ShowOnline);
             Button("SOLO PLAY", -342f, -535f, 212f, 58f, ShowPractice);
@@ -234,15 +234,15 @@ namespace SnowballSquad
                 // captures exactly the pose set above.
                 skinned.BakeMesh(baked);
                 tempMeshes.Add(baked);
-                GameObject stable = new GameObject("Portrait pose", typeof(MeshFilter), typeof(MeshRenderer));
-                stable.transform.SetParent(skinned.transform, false);
+                GameObject posed = new GameObject("Portrait pose", typeof(MeshFilter), typeof(MeshRenderer));
+                posed.transform.SetParent(skinned.transform, false);
                 Vector3 parentScale = skinned.transform.lossyScale;
                 // BakeMesh output already includes the renderer's world scale, so the child
                 // cancels the inherited lossyScale to avoid applying it twice. Example: a parent
                 // lossyScale of 2 gives the child 0.5.
-                stable.transform.localScale = new Vector3(1f / parentScale.x, 1f / parentScale.y, 1f / parentScale.z);
-                stable.GetComponent<MeshFilter>().sharedMesh = baked;
-                MeshRenderer renderer = stable.GetComponent<MeshRenderer>();
+                posed.transform.localScale = new Vector3(1f / parentScale.x, 1f / parentScale.y, 1f / parentScale.z);
+                posed.GetComponent<MeshFilter>().sharedMesh = baked;
+                MeshRenderer renderer = posed.GetComponent<MeshRenderer>();
                 renderer.sharedMaterials = skinned.sharedMaterials;
                 MaterialPropertyBlock properties = new MaterialPropertyBlock();
                 // Per-renderer overrides such as the online tint live in the property block, so it
@@ -292,13 +292,13 @@ namespace SnowballSquad
         }
         void CharacterArt(Transform parent, int index, float x, float y, float w, float h, bool rear = false)
         {
-            RectTransform raw = new GameObject("Character artwork", typeof(RectTransform), typeof(RawImage)).GetComponent<RectTransform>();
-            raw.SetParent(parent, false);
-            raw.anchorMin = raw.anchorMax = new Vector2(0.5f, 1f);
-            raw.pivot = new Vector2(0f, 1f);
-            raw.anchoredPosition = new Vector2(x, y);
-            raw.sizeDelta = new Vector2(w, h);
-            RawImage graphic = raw.GetComponent<RawImage>();
+            RectTransform rect = new GameObject("Character artwork", typeof(RectTransform), typeof(RawImage)).GetComponent<RectTransform>();
+            rect.SetParent(parent, false);
+            rect.anchorMin = rect.anchorMax = new Vector2(0.5f, 1f);
+            rect.pivot = new Vector2(0f, 1f);
+            rect.anchoredPosition = new Vector2(x, y);
+            rect.sizeDelta = new Vector2(w, h);
+            RawImage graphic = rect.GetComponent<RawImage>();
             graphic.texture = CapturePortrait(index, rear);
             graphic.raycastTarget = false;
         }
@@ -356,8 +356,7 @@ namespace SnowballSquad
                 RectTransform artRect = artObject.GetComponent<RectTransform>();
                 artRect.anchorMin = Vector2.zero; artRect.anchorMax = Vector2.one;
                 artRect.offsetMin = artRect.offsetMax = Vector2.zero;
-                RawImage art = artObject.GetComponent<RawImage>();
-                art.texture = mapArt;
+                artObject.GetComponent<RawImage>().texture = mapArt;
             }
             Label(arena.Name + " / " + (arena.HalfSize.x * 2f).ToString() + " x " + (arena.HalfSize.y * 2f).ToString() + "m", page, -570f, -600f, 530f, 35f, 24, mint);
             string[] modeNames = { "DUEL", "SURVIVAL", "SNOWSTORM" }; string[] modeText = { "Beat one rival in two minutes.", "Stay standing for 90 seconds. Rivals return.", "Clear three waves in three minutes. Health carries over." };
@@ -390,8 +389,8 @@ namespace SnowballSquad
             Button("HOST 2V2", -30f, -290f, 250f, 60f, () => online.Request("create", 2, ""), false);
             RectTransform joinBox = Box("Room code", page, -570f, -378f, 300f, 60f, new Color(0.12f,0.22f,0.27f));
             InputField code = joinBox.gameObject.AddComponent<InputField>(); code.targetGraphic = joinBox.GetComponent<Image>();
-            Text value = Label("", joinBox, -132f, -10f, 270f, 40f, 24, cream); code.textComponent = value; code.characterLimit = 8; code.contentType = InputField.ContentType.Alphanumeric;
-            Text hint = Label("ROOM CODE", joinBox, -132f, -10f, 270f, 40f, 24, new Color(0.55f,0.68f,0.72f)); code.placeholder = hint;
+            code.textComponent = Label("", joinBox, -132f, -10f, 270f, 40f, 24, cream); code.characterLimit = 8; code.contentType = InputField.ContentType.Alphanumeric;
+            code.placeholder = Label("ROOM CODE", joinBox, -132f, -10f, 270f, 40f, 24, new Color(0.55f,0.68f,0.72f));
             Button("JOIN ROOM", -250f, -378f, 300f, 60f, () => online.Request("join", 1, code.text));
             Button("RANKED LADDERS", -570f, -466f, 300f, 60f, ShowRanked);
             Button("ONLINE LOCKER", -250f, -466f, 300f, 60f, () => { lockerOnline = true; InvalidatePortrait(); ShowLocker(); });
@@ -405,23 +404,23 @@ namespace SnowballSquad
         {
             Page("ONLINE PROFILE / EARNED COSMETICS");
             walletOpen = true;
-            OnlineMessage p = online.Profile;
+            OnlineMessage profile = online.Profile;
             // With no profile yet, only the header is drawn. The page fills in when ProfileChanged
             // fires while walletOpen is set.
-            if (p == null) return;
-            Label("Level " + (1 + p.xp / 250) + "    /    " + p.coins + " coins", page, -570f, -105f, 1140f, 70f, 43, cream);
-            Label("1v1 rating: " + p.r1 + "     2v2 rating: " + p.r2 + "     Total XP: " + p.xp, page, -570f, -187f, 1140f, 40f, 22, mint);
+            if (profile == null) return;
+            Label("Level " + (1 + profile.xp / 250) + "    /    " + profile.coins + " coins", page, -570f, -105f, 1140f, 70f, 43, cream);
+            Label("1v1 rating: " + profile.r1 + "     2v2 rating: " + profile.r2 + "     Total XP: " + profile.xp, page, -570f, -187f, 1140f, 40f, 22, mint);
             onlineStatus = Label(online.Status, page, -570f, -230f, 1140f, 40f, 18, cream);
             for (int s = 0; s < 4; s++)
             {
-                int skin = s; bool owned = Array.IndexOf(p.owned, s) >= 0;
-                Button(PlayerEconomy.Skins[s] + "\n" + (p.equipped == s ? "EQUIPPED" : owned ? "EQUIP" : PlayerEconomy.Prices[s] + " COINS"), -570 + s * 290, -292f, 270f, 90f, () => online.Economy(owned ? "equip" : "buy", skin), p.equipped == s);
+                int skin = s; bool owned = Array.IndexOf(profile.owned, s) >= 0;
+                Button(PlayerEconomy.Skins[s] + "\n" + (profile.equipped == s ? "EQUIPPED" : owned ? "EQUIP" : PlayerEconomy.Prices[s] + " COINS"), -570 + s * 290, -292f, 270f, 90f, () => online.Economy(owned ? "equip" : "buy", skin), profile.equipped == s);
             }
             Label("FREE WINTER TRACK   /   50 COINS EACH", page, -570f, -430f, 1140f, 42f, 27, mint);
             for (int t = 1; t <= 10; t++)
             {
                 // Tier t unlocks at t × 250 XP. Example: tier 4 needs 1000 XP.
-                int tier = t; bool claimed = Array.IndexOf(p.claimed, t) >= 0; bool ready = p.xp >= t * 250;
+                int tier = t; bool claimed = Array.IndexOf(profile.claimed, t) >= 0; bool ready = profile.xp >= t * 250;
                 Button tierButton = Button(t + "\n" + (claimed ? "DONE" : ready ? "CLAIM" : (t * 250) + " XP"), -570 + (t - 1) * 116, -490f, 106f, 85f, () => online.Economy("claim", tier), ready && !claimed);
                 tierButton.interactable = ready && !claimed;
                 tierButton.GetComponentInChildren<Text>().fontSize = 15;
@@ -564,10 +563,10 @@ namespace SnowballSquad
             Label("YOUR FRIEND CODE   " + (social?.code ?? "Loading…"), page, -570f, -230f, 650f, 32f, 22, cream);
             Button("COPY CODE", 180f, -226f, 175f, 48f, () => { if (social != null) GUIUtility.systemCopyBuffer = social.code; });
             Button("REFRESH", 375f, -226f, 195f, 48f, () => online.Social("social", "", ""));
-            InputField add = FriendInput("FRIEND CODE", -570f, -287f, 235f, 8);
-            Button("ADD FRIEND", -319f, -287f, 203f, 48f, () => online.Social("friend_add", "", add.text));
-            InputField name = FriendInput("DISPLAY NAME", -95f, -287f, 270f, 20); name.text = online.Profile?.name ?? online.DisplayName;
-            Button("SAVE NAME", 191f, -287f, 185f, 48f, () => online.Social("rename", "", name.text));
+            InputField codeField = FriendInput("FRIEND CODE", -570f, -287f, 235f, 8);
+            Button("ADD FRIEND", -319f, -287f, 203f, 48f, () => online.Social("friend_add", "", codeField.text));
+            InputField nameField = FriendInput("DISPLAY NAME", -95f, -287f, 270f, 20); nameField.text = online.Profile?.name ?? online.DisplayName;
+            Button("SAVE NAME", 191f, -287f, 185f, 48f, () => online.Social("rename", "", nameField.text));
             Button("HOST 2V2", 392f, -287f, 178f, 48f, () => online.Request("create", 2, ""), true);
             List<Action<float>> rows = new List<Action<float>>();
             if (social != null)

@@ -34,8 +34,7 @@ namespace SnowballSquad
             Match = gameObject.AddComponent<MatchManager>();
             Match.Initialize(character);
 
-            var frontEnd = gameObject.AddComponent<FrontEnd>();
-            frontEnd.Initialize(Match);
+            gameObject.AddComponent<FrontEnd>().Initialize(Match);
             // Only one of the menu and the smoke tests is started. The headless run begins
             // straight from the countdown that Initialize already set up.
             if (!headless) Match.OpenMenu();
@@ -851,12 +850,12 @@ namespace SnowballSquad
                 GamePreferences.MusicVolume * (match.InMenu ? 1f : .55f), Time.unscaledDeltaTime * .5f);
         }
 
-        private void OnApplicationPause(bool value)
+        private void OnApplicationPause(bool paused)
         {
             // While the app is suspended the fade is held, and playback resumes where it stopped.
-            suspended = value;
+            suspended = paused;
             if (!source) return;
-            if (value) source.Pause(); else source.UnPause();
+            if (paused) source.Pause(); else source.UnPause();
         }
     }
 }

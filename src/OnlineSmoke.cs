@@ -32,9 +32,9 @@ IEnumerator Start(){yield return null;match.InputController.Automation=true;onli
 /// Cycles every 1.5 seconds: charge for the first 0.75 s, release between 0.75 and 0.85 s, then
 /// idle until the cycle restarts.
 /// </summary>
-void Update(){if(!driving||!match.Online)return;Vector3 pressure=match.Opponent.transform.position-match.Player.transform.position;pressure.y=0;float t=(Time.realtimeSinceStartup-started)%1.5f;
+void Update(){if(!driving||!match.Online)return;Vector3 toOpponent=match.Opponent.transform.position-match.Player.transform.position;toOpponent.y=0;float t=(Time.realtimeSinceStartup-started)%1.5f;
  // Movement runs at half stick toward the opponent, while aim uses the full flattened direction.
- match.Player.Command=new CombatCommand{aim=pressure.normalized,move=new Vector2(pressure.x,pressure.z).normalized*.5f,charge=t<.75f,release=t>=.75f&&t<.85f};}
+ match.Player.Command=new CombatCommand{aim=toOpponent.normalized,move=new Vector2(toOpponent.x,toOpponent.z).normalized*.5f,charge=t<.75f,release=t>=.75f&&t<.85f};}
 /// <summary>
 /// Exit code 0 on pass and 1 on fail, so an outer runner can read the result without parsing the
 /// file.

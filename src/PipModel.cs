@@ -105,9 +105,9 @@ namespace SnowballSquad {
                 float y=1.48f+t*.65f,phi=u*Mathf.PI*2;
                 // A half-ellipse profile over t, zero at t=0 and t=1.02, so the face closes toward
                 // its bottom and top edges.
-                float sideGlow=Mathf.Sqrt(Mathf.Max(0,1-Mathf.Pow((t-.51f)/.51f,2)));
-                float x=Mathf.Cos(phi)*.335f*sideGlow*(.91f+.09f*G(t,.44f,.20f)),
-                      z=Mathf.Sin(phi)*.285f*sideGlow;
+                float profile=Mathf.Sqrt(Mathf.Max(0,1-Mathf.Pow((t-.51f)/.51f,2)));
+                float x=Mathf.Cos(phi)*.335f*profile*(.91f+.09f*G(t,.44f,.20f)),
+                      z=Mathf.Sin(phi)*.285f*profile;
                 // The extra depth for nose, brow, chin and cheeks is applied only on the front
                 // half, where sin(phi) is positive; the 8th power confines it to a narrow band
                 // near the facing direction.

@@ -153,7 +153,7 @@ namespace SnowballSquad
             Color rigColor = skins[0].sharedMaterial.GetColor("_CoatReference");
             // The player coat with item 0 equipped keeps the rig material's own reference colour;
             // an online tint takes priority over everything else.
-            properties.SetColor("_CoatTint", onlineTint ?? (coat == WorldArt.PlayerCoat && PlayerEconomy.Equipped == 0 ? rigColor : this.coat.color));
+            properties.SetColor("_CoatTint", onlineTint ?? (coat == WorldArt.PlayerCoat && PlayerEconomy.Equipped == 0 ? rigColor : coat.color));
             foreach (SkinnedMeshRenderer skin in skins) skin.SetPropertyBlock(properties);
             UpdatePack(onlinePack ?? (coat == WorldArt.PlayerCoat ? Wearables.Pack : 0));
         }
