@@ -273,8 +273,8 @@ namespace SnowballSquad
             ScreenCapture.CaptureScreenshot(Path.Combine(folder, "locker-menu.png"));
             yield return new WaitForEndOfFrame();
             yield return null;
-            // Swaps in a temporary economy prefix with 400 coins so the pack can be bought. Lines
-            // 248 and 249 delete its keys and restore the prefix.
+            // Swaps in a temporary economy prefix with 400 coins so the pack can be bought. Its keys
+            // are deleted and the prefix restored after the pack screenshot.
             string oldLockerPrefix = PlayerEconomy.Prefix;
             PlayerEconomy.Prefix = "smoke.pack.preview.";
             PlayerPrefs.SetInt(PlayerEconomy.Prefix + "coins", 400);
@@ -712,12 +712,11 @@ namespace SnowballSquad
 
         private void CampaignChecks()
         {
-            // Define a full team and enumerate all eighteen authored battles.
+            // Starts each of the eighteen battles in turn.
             for (int index = 0; index < Campaign.Battles.Length; index++)
             {
                 match.StartBattle(index, 0);
-                // Match the player's standard controlled countdown so native throw
-                // buffering cannot make the authored combat budget nondeterministic.
+                // Runs out the countdown before the teams are counted.
                 Tick(181);
                 Check(match.Living(0) == Campaign.Battles[index].Allies && match.Living(1) == Campaign.Battles[index].Enemies, "Incorrect team size at battle " + index);
                 if (index >= 5)
@@ -792,8 +791,8 @@ namespace SnowballSquad
         {
             match.StartSolo(SoloMode.Survival, 3);
             Tick(181);
-            // Prevent the injured player from false-winning the three-minute
-            // survival timer; the test should exercise ordinary respawn behavior.
+            // Keeps the player alive so the 90-second survival round goes on; the test should
+            // exercise ordinary respawn behavior.
             match.Player.Health.ResetHealth(100000);
             match.Opponent.Hit(1000, Vector3.forward, 0);
             Tick(2);

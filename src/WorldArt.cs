@@ -48,8 +48,8 @@ namespace SnowballSquad
             {
                 Vector3 landmark = new Vector3(side * 15f, 0f, -side * 6f);
                 House(root, landmark, harbor ? Teal : Coral, 0.72f);
-                // The cottage has no colliders of its own, so this invisible-sized block at the
-                // same spot gives the landmark its collision.
+                // The cottage has no colliders of its own, so this block, sized to sit inside the
+                // cottage body, gives the landmark its collision.
                 Cover(root, landmark, new Vector3(3.75f, 2.35f, 2.15f), "Landmark solid footprint", Wood);
                 for (int lamp = 0; lamp < 3; lamp++)
                 {
@@ -59,8 +59,8 @@ namespace SnowballSquad
                     Lamp(root, p);
                     Shape("Lamp drift", PrimitiveType.Sphere, root, p + new Vector3(0f, 0.12f, 0f), new Vector3(1.8f, 0.3f, 1.3f), White);
                 }
-                // The spacing of 0.48*halfZ puts tree 4 at -halfZ+2+1.92*halfZ, just inside
-                // +halfZ. Sizes cycle 0.75, 0.95, 1.15, 0.75, 0.95.
+                // The spacing of 0.48*halfZ puts tree 4 at -halfZ+2+1.92*halfZ, just past +halfZ
+                // in these arenas. Sizes cycle 0.75, 0.95, 1.15, 0.75, 0.95.
                 for (int tree = 0; tree < 5; tree++) Tree(root, new Vector3(side * (halfX + 2.2f), 0f, -halfZ + 2f + tree * halfZ * 0.48f), 0.75f + (tree % 3) * 0.2f);
                 Cover(root, new Vector3(side * 6f, 0f, side * 11f), new Vector3(4f, 0.85f, 1.1f), "Outer route bench", Teal);
             }
@@ -648,7 +648,8 @@ namespace SnowballSquad
         /// </summary>
         public static GameObject Tailored(string name, Transform parent, Vector3 position, Vector2[] profile, float depth, Material material)
         {
-            // Preserve all authored key vertices while adding rounded extrusion walls.
+            // Catmull-Rom smoothing of longer profiles: two points are added between each pair,
+            // and the given points are kept.
             if(profile.Length>5){List<Vector2> smooth=new List<Vector2>();for(int i=0;i<profile.Length-1;i++)for(int j=0;j<3;j++){float t=j/3f;Vector2 p0=profile[Mathf.Max(0,i-1)],p1=profile[i],p2=profile[i+1],p3=profile[Mathf.Min(profile.Length-1,i+2)];Vector2 point=.5f*(2*p1+(-p0+p2)*t+(2*p0-5*p1+4*p2-p3)*t*t+(-p0+3*p1-3*p2+p3)*t*t*t);point.x=Mathf.Max(0,point.x);smooth.Add(point);}smooth.Add(profile[profile.Length-1]);profile=smooth.ToArray();}
             Vector3[] verts=new Vector3[profile.Length*40]; Vector2[] uv=new Vector2[verts.Length]; List<int> tris=new List<int>();
             for(int row=0;row<profile.Length;row++) for(int loop=0;loop<40;loop++)
